@@ -369,12 +369,14 @@ namespace RalsaRo
             {
                 return;
             }
-            if (_pelbemex_interface.GetMode() == Interface_Modes.ModeModbus)
+            // The list acts only while the interface rests in IDLE between exchanges; in any other
+            // mode an exchange is under way.
+            if (_pelbemex_interface.GetMode() == Interface_Modes.M_MB_IDLE)
             {
-                // R_MB_NONE means nothing has been sent for the head yet, so send it and wait for
+                // R_MB_INIT means nothing has been sent for the head yet, so send it and wait for
                 // a later tick. Every other status is taken as the finished outcome of the head's
                 // exchange.
-                if (_pelbemex_interface.GetStatus() == Interface_Returns.R_MB_NONE)
+                if (_pelbemex_interface.GetStatus() == Interface_Returns.R_MB_INIT)
                 {
                     if (!IsPaused)
                     {
@@ -576,12 +578,12 @@ namespace RalsaRo
         /// <returns></returns>
         public Interface_Status Status()
         {
-            // Outside Modbus mode the interface is reported busy whatever its status.
-            if (_pelbemex_interface.GetMode() != Interface_Modes.ModeModbus)
+            // Outside IDLE mode the interface is reported busy whatever its status.
+            if (_pelbemex_interface.GetMode() != Interface_Modes.M_MB_IDLE)
             {
                 return (Interface_Status.StatusBusy);
             }
-            if (_pelbemex_interface.GetStatus() == Interface_Returns.R_MB_NONE)
+            if (_pelbemex_interface.GetStatus() == Interface_Returns.R_MB_INIT)
             {
                 return (Interface_Status.StatusIdle);
             }

@@ -348,33 +348,33 @@ namespace RalsaRo
             // A null request leaves the previous one in place.
             _request = request;
 
-            if (request.command == Commands.MB_RD)
+            if (request.command == (byte)Interface_Commands.MB_RD)
             {
                 // The cast keeps only the low 8 bits of quantity1; MB_Read checks the range on the
                 // cast value.
                 MB_Read(request.slave, request.address1, (byte)request.quantity1, request.data1, request.index1);
             }
-            else if (request.command == Commands.MB_RC)
+            else if (request.command == (byte)Interface_Commands.MB_RC)
             {
                 MB_ReadCoils(request.slave, request.address1, request.quantity1, request.data1, request.index1);
             }
-            else if (request.command == Commands.MB_RW)
+            else if (request.command == (byte)Interface_Commands.MB_RW)
             {
                 MB_ReadWrite(request.slave, request.address1, (byte)request.quantity1, request.data1, request.index1, request.address2, (byte)request.quantity2, request.data2, request.index2);
             }
-            else if (request.command == Commands.MB_WR)
+            else if (request.command == (byte)Interface_Commands.MB_WR)
             {
                 MB_Write(request.slave, request.address2, request.data2, request.index2);
             }
-            else if (request.command == Commands.MB_MW)
+            else if (request.command == (byte)Interface_Commands.MB_MW)
             {
                 MB_MultipleWrite(request.slave, request.address2, (byte)request.quantity2, request.data2, request.index2);
             }
-            else if (request.command == Commands.MB_WC)
+            else if (request.command == (byte)Interface_Commands.MB_WC)
             {
                 MB_WriteCoils(request.slave, request.address2, request.quantity2, request.data2, request.index2);
             }
-            else if (request.command == Commands.MB_UC)
+            else if (request.command == (byte)Interface_Commands.MB_UC)
             {
                 MB_Unlock(request.slave);
             }
@@ -437,6 +437,44 @@ namespace RalsaRo
         // Read Coils (0x01) 
         protected void MB_ReadCoils(byte Slave, ushort Address, ushort NoOfCoils, byte[] DataStorage, ushort DataIndex)
         {
+            if ((NoOfCoils < 1) || (NoOfCoils > 2000))
+            {
+                return;                                   // 1.. 2000 coils
+            }
+            else
+            {
+                status.mode = Interface_Modes.M_MB_SF;                // First action, set mode
+                status.command = Interface_Commands.MB_RC;            // Record command for protocol verification
+                status.return_code = Interface_Returns.R_MB_INIT;     // Set intial verification status - overwritten
+
+                _ReturnBuffer = DataStorage;
+                _ReturnIndex = DataIndex;
+
+                PurgeRX();
+
+                _RxCount = 0;                               // Reset receive count
+                // Reply length: slave, function, byte count, one bit per coil packed into bytes,
+                // then 2 CRC bytes. 2000 coils give 250 data bytes, 255 in all.
+                _ExpectedRxCount = 5 + ((NoOfCoils + 7) / 8);
+
+                int i = 0;                  // Index for serial transmission frame
+
+                if (_PreAmble)              // Preamble based on value FF which doesn't commplicate the CRC test
+                {
+                    _TxBuffer[i++] = 0xFF;  // So spare pre-amble char otherwise CRC failure
+                }
+
+                _TxBuffer[i++] = Slave;                             // Start building message
+                _TxBuffer[i++] = 0x01;                              // Function code = Read coils
+                _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
+                _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
+                _TxBuffer[i++] = (byte)((NoOfCoils & 0xFF00) >> 8); // Ncoils - MSB
+                _TxBuffer[i++] = (byte)(NoOfCoils & 0x00FF);        // LSB
+
+                _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);                      // Close message with CRC
+
+                _SendFrame(i);                                      // Common tidy up
+            }
         }
 
         // WRite Holding Register 06 (0x06)
@@ -526,6 +564,47 @@ namespace RalsaRo
         // Write Coils 15 (0x0F)
         protected void MB_WriteCoils(byte Slave, ushort Address, ushort NoOfCoils, byte[] WriteData, ushort WriteIndex)
         {
+            if ((NoOfCoils < 1) || (NoOfCoils > 1968))
+            {
+                return;                                    // Max of 1968 coils
+            }
+            else
+            {
+                status.mode = Interface_Modes.M_MB_SF;                   // First action, set mode
+                status.command = Interface_Commands.MB_MC;               // Record command for protocol verification
+                status.return_code = Interface_Returns.R_MB_INIT;        // Set intial verification status - overwritten
+
+                PurgeRX();
+
+                _RxCount = 0;
+                // The reply is slave, function, address, quantity and CRC: 8 bytes.
+                _ExpectedRxCount = 8;                      // Full packet always returned
+
+                int i = 0;                           // Index for serial transmission frame
+
+                if (_PreAmble)                       // Preamble based on value FF which doesn't commplicate the CRC test
+                {
+                    _TxBuffer[i++] = 0xFF;           // So spare pre-amble char otherwise CRC failure
+                }
+
+                int NoOfBytes = (NoOfCoils + 7) / 8;                // One bit per coil, packed as they are read
+
+                _TxBuffer[i++] = Slave;                             // Start building message
+                _TxBuffer[i++] = 0x0F;                              // Function code = write multiple coils
+                _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
+                _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
+                _TxBuffer[i++] = (byte)((NoOfCoils & 0xFF00) >> 8); // Ncoils - MSB
+                _TxBuffer[i++] = (byte)(NoOfCoils & 0x00FF);        // LSB
+                _TxBuffer[i++] = (byte)NoOfBytes;                   // Bytes to follow
+                for (int j = 0; j < NoOfBytes; j++)                 // Bit packed bytes sent as held
+                {
+                    _TxBuffer[i++] = WriteData[WriteIndex + j];
+                }
+
+                _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);           // Close message with CRC
+
+                _SendFrame(i);                              // Common tidy up
+            }
         }
 
         // Command: Read/write Multiple registers (0x17)

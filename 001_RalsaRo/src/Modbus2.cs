@@ -43,6 +43,7 @@ namespace RalsaRo
         public Modbus2(String comport)
         {
             _serial = new SerialPort(comport);
+            _serial.Open();
             _ModbusTimer = new Timeout();
             SetSerial(9600, Parity.None, StopBits.One, 8, false);
             SetDelay(0.02f);                                                // Used simple results for now - Ive had issues with timeout being below 10mS
@@ -270,19 +271,19 @@ namespace RalsaRo
             if (request == null) return;
             _request = request;                                                                               // Store the request for later
 
-            if (request.command == Interface_Commands.MB_RD)                                                  // Analyse the request and send out a frame to suit
+            if (request.command == (byte)Interface_Commands.MB_RD)                                                  // Analyse the request and send out a frame to suit
                 MB_Read(request.slave, request.address1, (byte)request.quantity1, request.data1, request.index1);
-            else if (request.command == Interface_Commands.MB_RC)
+            else if (request.command == (byte)Interface_Commands.MB_RC)
                 MB_ReadCoils(request.slave, request.address1, request.quantity1, request.data1, request.index1);
-            else if (request.command == Interface_Commands.MB_RW)
+            else if (request.command == (byte)Interface_Commands.MB_RW)
                 MB_ReadWrite(request.slave, request.address1, (byte)request.quantity1, request.data1, request.index1, request.address2, (byte)request.quantity2, request.data2, request.index2);
-            else if (request.command == Interface_Commands.MB_WR)
+            else if (request.command == (byte)Interface_Commands.MB_WR)
                 MB_Write(request.slave, request.address2, request.data2, request.index2);
-            else if (request.command == Interface_Commands.MB_MW)
+            else if (request.command == (byte)Interface_Commands.MB_MW)
                 MB_MultipleWrite(request.slave, request.address2, (byte)request.quantity2, request.data2, request.index2);
-            else if (request.command == Interface_Commands.MB_WC)
+            else if (request.command == (byte)Interface_Commands.MB_WC)
                 MB_WriteCoils(request.slave, request.address2, request.quantity2, request.data2, request.index2);
-            else if (request.command == Interface_Commands.MB_UC)
+            else if (request.command == (byte)Interface_Commands.MB_UC)
                 MB_Unlock(request.slave);
         }
 
@@ -319,7 +320,41 @@ namespace RalsaRo
 
         protected void MB_ReadCoils(byte Slave, UInt16 Address, UInt16 NoOfCoils, byte[] DataStorage, UInt16 DataIndex)
         {
+            // 2000 coils keeps the reply byte count (250) within one byte.
+            if (NoOfCoils < 1 || NoOfCoils > 2000)
+                return;
 
+            status.mode = Interface_Modes.M_MB_SF;                                         // Setup frame
+            status.command = Interface_Commands.MB_RC;
+            status.return_code = Interface_Returns.R_MB_INIT;
+
+            _ReturnBuffer = DataStorage;
+            _ReturnIndex = DataIndex;
+
+            PurgeRX();                                                                     // Empty any potential data...
+
+            _RxCount = 0;                                                                  // Setup frame
+            // The reply is slave, function, byte count, one bit per coil packed into bytes and 2
+            // CRC bytes, so 10 coils give 7 bytes.
+            _ExpectedRxCount = (5 + (NoOfCoils + 7) / 8);
+
+            int i = 0;
+
+            if (_PreAmble == true)
+            {
+                _TxBuffer[i] = 0xFF; i++;                                                   // Add the preamble if we are TRANSMITTING TO A SERIAL DEVCE!!!!!!
+            }
+
+            _TxBuffer[i] = Slave; i++;                                                     // Build frame
+            _TxBuffer[i] = (byte)Interface_Commands.MB_RC; i++;
+            _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
+            _TxBuffer[i] = (byte)(Address & 0xFF); i++;
+            _TxBuffer[i] = (byte)((NoOfCoils & 0xFF00) >> 8); i++;
+            _TxBuffer[i] = (byte)(NoOfCoils & 0xFF); i++;
+
+            _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);                                  // Place CRC at the end
+
+            _SendFrame(i);                                                                 // Send the frame
         }
 
         protected void MB_Read(byte Slave, UInt16 Address, byte NoOfWords, byte[] DataStorage, UInt16 DataIndex)
@@ -383,7 +418,7 @@ namespace RalsaRo
             }
 
             _TxBuffer[i] = Slave; i++;
-            _TxBuffer[i] = (byte)Interface_Functions.RI_PS; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_WR; i++;
             _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(Address & 0xFF); i++;
             // WriteData holds each word LSB first at the even index, while the frame sends it MSB
@@ -419,7 +454,7 @@ namespace RalsaRo
             }
 
             _TxBuffer[i] = Slave; i++;
-            _TxBuffer[i] = (byte)Interface_Functions.PW_MPS; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_MW; i++;
             _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(Address & 0xFF); i++;
             _TxBuffer[i] = (byte)0x00; i++;
@@ -442,6 +477,44 @@ namespace RalsaRo
 
         protected void MB_WriteCoils(byte Slave, UInt16 Address, UInt16 NoOfCoils, byte[] WriteData, UInt16 WriteIndex)
         {
+            if (NoOfCoils < 1 || NoOfCoils > 1968)
+                return;
+
+            status.mode = Interface_Modes.M_MB_SF;                                         // Setup frame
+            status.command = Interface_Commands.MB_MC;
+            status.return_code = Interface_Returns.R_MB_INIT;
+
+            PurgeRX();
+
+            _RxCount = 0;                                                                  // Setup frame
+            // The reply repeats slave, function, start address and quantity plus CRC: 8 bytes.
+            _ExpectedRxCount = 8;
+
+            int NoOfBytes = (NoOfCoils + 7) / 8;
+
+            int i = 0;                                                                     // Build frame
+
+            if (_PreAmble == true)
+            {
+                _TxBuffer[i] = 0xFF; i++;                                                  // Add the preamble if we are TRANSMITTING TO A SERIAL DEVCE!!!!!!
+            }
+
+            _TxBuffer[i] = Slave; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_MC; i++;
+            _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
+            _TxBuffer[i] = (byte)(Address & 0xFF); i++;
+            _TxBuffer[i] = (byte)((NoOfCoils & 0xFF00) >> 8); i++;
+            _TxBuffer[i] = (byte)(NoOfCoils & 0xFF); i++;
+            _TxBuffer[i] = (byte)NoOfBytes; i++;
+
+            for (int count = 0; count < NoOfBytes; count++)                                 // Bit packed coils, sent as held
+            {
+                _TxBuffer[i] = WriteData[WriteIndex + count]; i++;
+            }
+
+            _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);
+
+            _SendFrame(i);                                                                  // Send the frame
         }
 
         protected void MB_ReadWrite(byte Slave, UInt16 ReadAddress, byte NoOfReadWords, byte[] DataStorage, UInt16 DataIndex, 
@@ -476,7 +549,7 @@ namespace RalsaRo
             }
 
             _TxBuffer[i] = Slave; i++;
-            _TxBuffer[i] = (byte)Interface_Functions.RR_WR; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_RW; i++;
             _TxBuffer[i] = (byte)((ReadAddress & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(ReadAddress & 0xFF); i++;
             _TxBuffer[i] = (byte)0x00; i++;
