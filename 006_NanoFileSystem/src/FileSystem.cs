@@ -162,7 +162,7 @@ namespace NanoFileSystem
         {
             #region Abort
             // An aborted read reports a null file system.
-            if (Args.Status == Interface_Status.USER_ABORT)
+            if (Args.Status == Interface_Status.StatusAborted)
             {
                 status = NanoFileSystemUploadStatus.Aborted;
                 _finish?.Invoke(null, new NanoFileSystemEventArgs(status));
@@ -172,7 +172,7 @@ namespace NanoFileSystem
 
             bool finished_status = false;
 
-            if (Args.Status == Interface_Status.FINISHED)
+            if (Args.Status == Interface_Status.StatusOK)
             {
                 while (finished_status == false)
                 {
@@ -434,7 +434,7 @@ namespace NanoFileSystem
             }
             else
             {
-                // Any status other than FINISHED or USER_ABORT is treated as a communications
+                // Any status other than StatusOK or StatusAborted is treated as a communications
                 // error.
                 status = NanoFileSystemUploadStatus.CommunicationsError;
                 _finish?.Invoke(null, new NanoFileSystemEventArgs(status));
