@@ -118,7 +118,7 @@ namespace Excelog.One
         {
             // On any other status the step does not advance and no further request is issued, so
             // the sequence stops there.
-            if (_request_list.Status() == Interface_Status.OK)
+            if (_request_list.Status() == Interface_Status.StatusOK)
             {
                 if (step == 0)
                 {
