@@ -174,7 +174,7 @@ namespace Excelogger
             }
 
             // Both bounds are inclusive.
-            if (sample_period < 0 || sample_period > 86400)
+            if (sample_period < 1 || sample_period > 86400)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(1, 86400, "{0:F0}"), L_SamplePeriod, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.ComponentModel;
 using RalsaRo;
-using Pelbemex.XLogger.WPFControls;
 
 namespace Excelogger
 {
@@ -426,7 +425,6 @@ namespace Excelogger
                     CH_CH1Checked = false;
                     CH_CH4Checked = true;
                 }
-                CH_CH1Checked = false;
                 CH_CH2Checked = false;
                 CH_CH3Checked = false;
                 CH_CH5Checked = false;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using RalsaRo;
-using Pelbemex.XLogger.WPFControls;
 
 namespace Excelogger
 {
@@ -84,7 +83,7 @@ namespace Excelogger
                 }
                 else
                 {
-                    return _request_list.Diagnostics.BadInARowCount.ToString();
+                    return _request_list.Diagnostics.BadInARowMax.ToString();
                 }
             }
         }

@@ -5,6 +5,11 @@ using FTD2XX_NET;
 namespace Excelogger
 {
     /// <summary>
+    /// The distributors, in the order of OEM's array of OEM_Data.
+    /// </summary>
+    public enum OEM_Name { OEM_Prinorix, OEM_Omega, OEM_Pelbemex }
+
+    /// <summary>
     /// Holds branding and chip settings for one distributor. The fields are public and unchecked,
     /// and each subclass constructor fills all of them.
     /// </summary>

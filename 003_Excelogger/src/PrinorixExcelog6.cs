@@ -443,6 +443,43 @@ namespace Excelogger
             dr = new excelog6_dr_t();
             cal = new excelog6_cal_t();
 
+            // Six entries per channel array; the decoders fill the ones their block holds.
+            wr.T_IN = new float[6];
+            wr.T_n_1 = new float[6];
+            wr.T_MATHS = new float[6];
+            wr.T_CJ = new float[6];
+            wr.V_CJ = new float[6];
+            wr.V_IN = new float[6];
+            wr.V_IN_CAL = new float[6];
+            wr.V_IN_COMP = new float[6];
+            wr.R_IN = new float[6];
+            wr.R_IN_CAL = new float[6];
+            wr.T_MAX = new float[6];
+            wr.T_MIN = new float[6];
+            wr.T_AVG = new float[6];
+            wr.Q = new float[6];
+            wr.T_STD = new float[6];
+            wr.T_DISP = new float[6];
+            s.DisplayTemp = new ushort[6];
+            s.DisplayInterval = new ushort[6];
+            s.ColdJunction = new ushort[6];
+            s.ChannelType = new ushort[6];
+            s.ChannelMaths = new ushort[6];
+            s.AlarmStatus1 = new ushort[6];
+            s.AlarmStatus2 = new ushort[6];
+            s.Setpoint1 = new float[6];
+            s.Setpoint2 = new float[6];
+            s.Hysteresis1 = new float[6];
+            s.Hysteresis2 = new float[6];
+            s.UserGain = new float[6];
+            s.UserOffset = new float[6];
+            dr.Alarm1Triggered = new ushort[6];
+            dr.Alarm2Triggered = new ushort[6];
+            cal.Gain = new float[6];
+            cal.Offset = new float[6];
+            cal.Gain32 = new float[6];
+            cal.Offset32 = new float[6];
+
             _SlaveAddress = SlaveAddress;
 
             _RequestList = RequestList;
@@ -1220,6 +1257,18 @@ namespace Excelogger
         }
 
 
+
+        public override object Get(string Name)
+        {
+            // Both are boxed ushorts: the idle time in seconds and the power saving flag.
+            if (string.Equals(Name, "IdleTime"))
+                return s.MaxTimeSinceTouch;
+
+            if (string.Equals(Name, "PowerSavingEnable"))
+                return s.PowerSavingEnable;
+
+            throw new ArgumentException("Invalid name", Name);
+        }
 
         /// <summary>
         /// Text command dispatcher used by the UI. Arguments are unboxed with direct casts, so

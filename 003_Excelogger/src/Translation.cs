@@ -163,6 +163,6 @@ namespace Excelogger
         /// The format is passed through unchanged, and the language object decides how min and max
         /// are shown.
         /// </summary>
-        public string L_EnterRange(float min, float max, string format) { return text[(int)current_language].L_EnterRange(min, max, format); } 
+        public string L_EnterRange(float min, float max, string formatOutput) { return text[(int)current_language].L_EnterRange(min, max, formatOutput); } 
     }
 }

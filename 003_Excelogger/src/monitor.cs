@@ -9,12 +9,8 @@ using System.Windows.Threading;
 using LoggerGraphControl;
 using Excelogger;
 using RalsaRo;
-using RalsaRo.Excelog;
-using Excelogger.Excelog;
 using System.Windows.Markup;
-using Excelogger.Win32;
 using NanoFileSystem;
-using Excelog_v2;
 
 namespace Excelogger
 {
