@@ -184,6 +184,7 @@ namespace Excelogger
             PanelHost.Content = _panel;
 
             Graph.GraphPoints.Clear();
+            Graph.Reset();
             for (int i = 0; i < 6; i++)
             {
                 if (i < _channels)
@@ -211,6 +212,10 @@ namespace Excelogger
         {
             if (e.PropertyName == "Temperatures")
             {
+                // The graph takes one point per second of PointTime.
+                uint seconds = (uint)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
+                if ((Graph.GraphPoints.Count > 0) && (Graph.GraphPoints[Graph.GraphPoints.Count - 1].PointTime == seconds))
+                    return;
                 string[] status = new string[6];
                 float[] values = new float[6];
                 bool[] differential = new bool[6];
@@ -220,7 +225,6 @@ namespace Excelogger
                     values[i] = (i < _channels) ? (float)_device.Command("Get_T_DISP", i) : float.NaN;
                     differential[i] = (_device is PrinorixExcelog6) && ((ushort)_device.Command("GetDisplayTemp", i) == 2);
                 }
-                uint seconds = (uint)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
                 Graph.GraphPoints.Add(new GraphPoint(seconds, status, values, differential));
                 Graph.UpdateGraph = true;
                 Graph.Update();
@@ -254,8 +258,12 @@ namespace Excelogger
             menu.Items.Add(Choices(t.L_InputType, t.L_Types, channel, "GetInputType", "SetInputType"));
             menu.Items.Add(Choices(t.L_DisplayOptions, new[] { t.L_UnfilteredTempEx, t.L_AverageTempEx, t.L_DifferentialTempEx }, channel, "GetDisplayTemp", "SetDisplayTemp"));
             // L_ExternalCJ's choice is a format for the external junction's 0 degrees and unit.
-            string[] cjs = Array.ConvertAll(t.L_CJs, cj => String.Format(cj, Units.Instance.Format(0), Units.Instance.UnitString));
-            menu.Items.Add(Choices(t.L_ColdJunction, cjs, channel, "GetColdJunction", "SetColdJunction"));
+            // Only channels 1 to 4 have a cold-junction setting.
+            if (channel < 4)
+            {
+                string[] cjs = Array.ConvertAll(t.L_CJs, cj => String.Format(cj, Units.Instance.Format(0), Units.Instance.UnitString));
+                menu.Items.Add(Choices(t.L_ColdJunction, cjs, channel, "GetColdJunction", "SetColdJunction"));
+            }
             return menu;
         }
 

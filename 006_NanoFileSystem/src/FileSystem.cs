@@ -146,6 +146,7 @@ namespace NanoFileSystem
             file_system.root.Clear();
             file_system.file_list.Clear();
             binary_file.Clear();
+            Nano_FS_root.Clear();
             file_info_list.Clear();
 
             _fast_flash.SetupFastFlashRead(address, finish_address - address, FinishFastFlashRead);

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Excelog;
 using Excelog.One;
 using RalsaRo;
@@ -37,6 +39,7 @@ public class ExcelogTests
             Assert.True(Pump.Until(() => finished, 200000));
             Assert.Equal(14, tester.SelfTestFile.Count);
             Assert.Equal("Self-test file", tester.SelfTestFile[0]);
+            Assert.Matches(@"^Date/time:,\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", tester.SelfTestFile[1]);
             Assert.Equal("Serial no.:,0203-00042", tester.SelfTestFile[3]);
             Assert.Equal("CJ temperature:,21.5", tester.SelfTestFile[4]);
             Assert.Equal("TC Type,T1,T2,T3,T4,T5", tester.SelfTestFile[6]);
@@ -66,15 +69,25 @@ public class ExcelogTests
     [Fact]
     public void DataLoggingWritesOneRowPerPeriodAndStopsAfterNoOfSamples()
     {
+        // German writes 20,0 and separates list items with ';'.
+        CultureInfo previous = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
         DataLogging logging = new DataLogging { _SamplePeriod = 1, _NoOfSamples = 2, _FileName = Path.GetTempFileName() };
-        logging.Start(new TwoChannelDevice(), 2);
-        Pump.Until(() => false, 3600);
+        try
+        {
+            logging.Start(new TwoChannelDevice(), 2);
+            Pump.Until(() => false, 3600);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = previous;
+        }
 
         string[] lines = File.ReadAllLines(logging._FileName);
         Assert.Equal(3, lines.Length);
-        Assert.Equal("Sample no.,Date,Time,CH1 (K),CH2 (K)", lines[0]);
-        Assert.Matches(@"^1,\d{4}-\d\d-\d\d,\d\d:\d\d:\d\d,20\.0,21\.0$", lines[1]);
-        Assert.StartsWith("2,", lines[2]);
+        Assert.Equal("Sample no.;Date;Time;CH1 (K);CH2 (K)", lines[0]);
+        Assert.Matches(@"^1;\d{4}-\d\d-\d\d;\d\d:\d\d:\d\d;20,0;21,0$", lines[1]);
+        Assert.StartsWith("2;", lines[2]);
         File.Delete(logging._FileName);
     }
 }

@@ -95,6 +95,11 @@ public class NanoFileSystemTests
     {
         FileSystem file_system = new FileSystem(flash);
         file_system.SetupMemory(0, 0, block_size, EraseSize);
+        return Upload(file_system, flash, out result);
+    }
+
+    static NanoFileSystemEventArgs Upload(FileSystem file_system, MemoryFlash flash, out NanoFileSystemRecoveredFileSystem result)
+    {
         NanoFileSystemEventArgs args = null;
         NanoFileSystemRecoveredFileSystem recovered = null;
         file_system.Upload((fs, e) => { recovered = fs; args = e; });
@@ -130,7 +135,12 @@ public class NanoFileSystemTests
         NanoFileSystemRecoveredFileSystem fs;
         MemoryFlash flash = Image();
         flash.Image[4] = (byte)'X';
-        Assert.Equal(NanoFileSystemUploadStatus.RootError, Upload(flash, BlockSize, out fs).Status);
+        FileSystem file_system = new FileSystem(flash);
+        file_system.SetupMemory(0, 0, BlockSize, EraseSize);
+        Assert.Equal(NanoFileSystemUploadStatus.RootError, Upload(file_system, flash, out fs).Status);
+        // The same FileSystem then uploads a good flash whole.
+        flash.Image[4] = (byte)'N';
+        Assert.Equal(NanoFileSystemUploadStatus.Complete, Upload(file_system, flash, out fs).Status);
         flash = Image();
         flash.Image[0] = 3;
         Assert.Equal(NanoFileSystemUploadStatus.RootError, Upload(flash, BlockSize, out fs).Status);

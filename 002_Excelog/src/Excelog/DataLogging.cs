@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows.Threading;
 using RalsaRo;
@@ -28,10 +29,13 @@ namespace Excelog
             _channels = channels;
             _sample = 0;
 
-            string header = "Sample no.,Date,Time";
+            // Fields are joined with the culture's list separator: temperatures are formatted in
+            // the current culture, whose decimal separator may be a comma.
+            string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            string header = "Sample no." + separator + "Date" + separator + "Time";
             for (int i = 0; i < _channels; i++)
             {
-                header += "," + (string)_device.Command("GetChannelString", i, true);
+                header += separator + (string)_device.Command("GetChannelString", i, true);
             }
             File.WriteAllText(_FileName, header + Environment.NewLine);
 
@@ -45,10 +49,11 @@ namespace Excelog
         {
             _sample++;
             DateTime now = DateTime.Now;
-            string row = string.Format("{0:D},{1:yyyy-MM-dd},{1:HH:mm:ss}", _sample, now);
+            string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            string row = string.Format("{0:D}{2}{1:yyyy-MM-dd}{2}{1:HH:mm:ss}", _sample, now, separator);
             for (int i = 0; i < _channels; i++)
             {
-                row += "," + (string)_device.Command("GetTemperatureString", i);
+                row += separator + (string)_device.Command("GetTemperatureString", i);
             }
             File.AppendAllText(_FileName, row + Environment.NewLine);
 

@@ -94,7 +94,7 @@ namespace Excelog.One
 
             self_test_file.Clear();
             self_test_file.Add("Self-test file");
-            self_test_file.Add("Date/time:," + DateTime.Now.ToString("hh: mm:ss"));
+            self_test_file.Add("Date/time:," + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             self_test_file.Add("");
 
             if (_timer == null)
