@@ -21,6 +21,7 @@ namespace Excelog
         private GenericModbusDevice _device;
         private int _channels;
         private int _sample;
+        private string _separator;
 
         public void Start(GenericModbusDevice device, int channels)
         {
@@ -31,11 +32,11 @@ namespace Excelog
 
             // Fields are joined with the culture's list separator: temperatures are formatted in
             // the current culture, whose decimal separator may be a comma.
-            string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-            string header = "Sample no." + separator + "Date" + separator + "Time";
+            _separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            string header = "Sample no." + _separator + "Date" + _separator + "Time";
             for (int i = 0; i < _channels; i++)
             {
-                header += separator + (string)_device.Command("GetChannelString", i, true);
+                header += _separator + (string)_device.Command("GetChannelString", i, true);
             }
             File.WriteAllText(_FileName, header + Environment.NewLine);
 
@@ -49,11 +50,10 @@ namespace Excelog
         {
             _sample++;
             DateTime now = DateTime.Now;
-            string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-            string row = string.Format("{0:D}{2}{1:yyyy-MM-dd}{2}{1:HH:mm:ss}", _sample, now, separator);
+            string row = string.Format("{0:D}{2}{1:yyyy-MM-dd}{2}{1:HH:mm:ss}", _sample, now, _separator);
             for (int i = 0; i < _channels; i++)
             {
-                row += separator + (string)_device.Command("GetTemperatureString", i);
+                row += _separator + (string)_device.Command("GetTemperatureString", i);
             }
             File.AppendAllText(_FileName, row + Environment.NewLine);
 
