@@ -1,7 +1,9 @@
 // Stand-in for the PC/SC smart-card API (winscard) that NFC_Interface calls through ModWinsCard.
 // No package serves it and a reader with a tag behind it is a device, so this plain replacement
-// keeps one NFC tag of 4-byte pages in memory behind one reader, whatever its name.
+// keeps one NFC tag of 4-byte pages in memory behind one reader, whatever its name, and the
+// contexts and card handles that it hands out until they are released.
 using System;
+using System.Collections.Generic;
 
 public static class ModWinsCard
 {
@@ -19,11 +21,32 @@ public static class ModWinsCard
 	private const int SCARD_S_SUCCESS = 0;
 	private const int SCARD_E_UNKNOWN_READER = unchecked((int)0x80100009);
 	private const int SCARD_E_INVALID_PARAMETER = unchecked((int)0x80100004);
+	private const int SCARD_E_INVALID_HANDLE = unchecked((int)0x80100003);
+
+	/// <summary>
+	/// The contexts established and not yet released, and the card handles connected and not
+	/// yet disconnected.
+	/// </summary>
+	public static readonly HashSet<int> Contexts = new HashSet<int>();
+	public static readonly HashSet<int> Cards = new HashSet<int>();
+	private static int _next_handle;
 
 	public static int SCardEstablishContext(int dwScope, int pvReserved1, int pvReserved2, ref int phContext)
 	{
-		phContext = 1;
+		lock (Contexts)
+		{
+			phContext = ++_next_handle;
+			Contexts.Add(phContext);
+		}
 		return SCARD_S_SUCCESS;
+	}
+
+	public static int SCardReleaseContext(int hContext)
+	{
+		lock (Contexts)
+		{
+			return Contexts.Remove(hContext) ? SCARD_S_SUCCESS : SCARD_E_INVALID_HANDLE;
+		}
 	}
 
 	/// <summary>
@@ -31,13 +54,29 @@ public static class ModWinsCard
 	/// </summary>
 	public static int SCardConnect(int hContext, string szReaderName, int dwShareMode, int dwPrefProtocol, ref int phCard, ref int ActiveProtocol)
 	{
-		if (string.IsNullOrEmpty(szReaderName))
+		lock (Contexts)
 		{
-			return SCARD_E_UNKNOWN_READER;
+			if (!Contexts.Contains(hContext))
+			{
+				return SCARD_E_INVALID_HANDLE;
+			}
+			if (string.IsNullOrEmpty(szReaderName))
+			{
+				return SCARD_E_UNKNOWN_READER;
+			}
+			phCard = ++_next_handle;
+			Cards.Add(phCard);
 		}
-		phCard = 1;
 		ActiveProtocol = dwPrefProtocol & 2;
 		return SCARD_S_SUCCESS;
+	}
+
+	public static int SCardDisconnect(int hCard, int dwDisposition)
+	{
+		lock (Contexts)
+		{
+			return Cards.Remove(hCard) ? SCARD_S_SUCCESS : SCARD_E_INVALID_HANDLE;
+		}
 	}
 
 	/// <summary>
@@ -47,6 +86,13 @@ public static class ModWinsCard
 	/// </summary>
 	public static unsafe int SCardTransmit(int hCard, ref SCARD_IO_REQUEST pioSendRequest, ref byte SendBuff, int SendBuffLen, ref SCARD_IO_REQUEST pioRecvRequest, ref byte RecvBuff, ref int RecvBuffLen)
 	{
+		lock (Contexts)
+		{
+			if (!Cards.Contains(hCard))
+			{
+				return SCARD_E_INVALID_HANDLE;
+			}
+		}
 		fixed (byte* send = &SendBuff)
 		fixed (byte* receive = &RecvBuff)
 		{

@@ -3,7 +3,8 @@
 // made. It answers functions 01, 03, 06, 0F, 10, 17 and the unlock command 50 with correct
 // frames and CRC, replies with an exception (function | 0x80) of code 2 for an address beyond
 // its memory and code 1 for an unknown function, and stays silent for a frame to another slave
-// address or with a bad CRC. A frame ends after 5 ms of silence on the line.
+// address or with a bad CRC. A frame ends after 5 ms of silence on the line. With Echo set, the
+// line echoes: every frame sent to it comes back ahead of any reply.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -17,6 +18,7 @@ public class ModbusSlave : IDisposable
 	/// Set by the unlock command (50 AA).
 	/// </summary>
 	public bool Unlocked;
+	public bool Echo;
 
 	private readonly byte _address;
 	private readonly SerialPort _port;
@@ -52,6 +54,8 @@ public class ModbusSlave : IDisposable
 			else if (frame.Count > 0 && (DateTime.Now - last).TotalMilliseconds > 5)
 			{
 				byte[] reply = Answer(frame.ToArray());
+				if (Echo)
+					_port.Write(frame.ToArray(), 0, frame.Count);
 				frame.Clear();
 				if (reply != null)
 					_port.Write(reply, 0, reply.Length);

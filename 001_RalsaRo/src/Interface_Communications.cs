@@ -203,6 +203,8 @@ namespace RalsaRo
     public class InterfaceRequestList : IDisposable
     {
         protected InterfaceRequest _FirstRequest;
+        // The request last handed to the interface: the status it leaves is that request's outcome.
+        protected InterfaceRequest _SentRequest;
         protected PelbemexInterface _pelbemex_interface;
         public InterfaceDiagnostics Diagnostics;
         protected bool _IsPaused = false;
@@ -380,8 +382,17 @@ namespace RalsaRo
                 {
                     if (!IsPaused)
                     {
+                        _SentRequest = _FirstRequest;
                         _pelbemex_interface.SendRequest(_FirstRequest);
                     }
+                    return;
+                }
+                // A status left by a request that has since left the head (removed, cleared, or
+                // dropped while the list was paused) is not the outcome of this head, which has not
+                // been sent: it is cleared, so that the head is sent on the next tick.
+                if (_SentRequest != _FirstRequest)
+                {
+                    _pelbemex_interface.ResetStatus();
                     return;
                 }
                 if (_pelbemex_interface.GetStatus() == Interface_Returns.R_MB_OK) // status, not return val
@@ -459,6 +470,12 @@ namespace RalsaRo
                     _Finishing = true;
                     onfinish_return = _FirstRequest.onfinish(0);
                     _Finishing = false;
+                    // The callback may have removed the head itself or cleared the list: it is
+                    // then done with.
+                    if (_FirstRequest != _SentRequest)
+                    {
+                        return;
+                    }
                 }
                 // A nonzero return from onfinish drops the request whatever the outcome. Otherwise
                 // only a successful non-repeating request is removed; a failed one is always
@@ -496,6 +513,7 @@ namespace RalsaRo
                 // interval.
                 if (_FirstRequest != null && !IsPaused)
                 {
+                    _SentRequest = _FirstRequest;
                     _pelbemex_interface.SendRequest(_FirstRequest);
                 }
             }
@@ -630,6 +648,8 @@ namespace RalsaRo
                 if (disposing)
                 {
                     ClearList();
+                    dispatcherTimer.Stop();
+                    dispatcherTimer.Tick -= dispatcherTimer_Tick;
                 }
                 // The list disposes the interface given to its constructor, so the caller must not
                 // dispose or reuse that interface afterwards.

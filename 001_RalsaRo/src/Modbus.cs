@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 
@@ -210,6 +211,8 @@ namespace RalsaRo
         }
 
         // RX Serial Interrupt, through the Serial object
+        // The serial event thread and the timer thread both come here; one at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected void _RxInterupt(object sender, SerialDataReceivedEventArgs e)
         {
             if ((status.mode == Interface_Modes.M_MB_WAIT) || (status.mode == Interface_Modes.M_MB_RX))  // Serial or TO interrupt and wait
@@ -272,6 +275,7 @@ namespace RalsaRo
 
 
         // Timeout on the Modbus system tick
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected void _TimeOut(object sender, ElapsedEventArgs e)
         {
             // check for timeout after INIT - new command, previous command over T3.5, reset system
@@ -514,9 +518,9 @@ namespace RalsaRo
         // WRite Multiple Holding Registers 16 (0x10)
         protected void MB_MultipleWrite(byte Slave, ushort Address, byte NoOfWords, byte[] WriteData, ushort WriteIndex)
         {
-            if ((NoOfWords < 1) || (NoOfWords > 125))
+            if ((NoOfWords < 1) || (NoOfWords > 123))
             {
-                return;                                    // Max of 125 16 bit values
+                return;                                    // Max of 123 16 bit values: with the preamble, 256 bytes fill _TxBuffer
             }
             else
             {
@@ -736,7 +740,7 @@ namespace RalsaRo
             {
                 status.return_code = Interface_Returns.R_MB_MM;
             }
-            else if ((_RxCount == _TxCount) && (status.command != Interface_Commands.MB_MK) && (status.command != Interface_Commands.MB_WC) &&
+            else if ((_RxCount == _TxCount - (_PreAmble ? 1 : 0)) && _RxBuffer.Take(_RxCount).SequenceEqual(_TxBuffer.Take(_RxCount)) && (status.command != Interface_Commands.MB_MK) && (status.command != Interface_Commands.MB_WC) &&
                 (status.command != Interface_Commands.MB_WR) && (status.command != Interface_Commands.MB_UC))
             {
                 status.return_code = Interface_Returns.R_MB_MM;

@@ -1,5 +1,7 @@
 using System;
 using System.IO.Ports;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using static System.Math;
 using System.Timers;
 using PrinorixTimers;
@@ -167,6 +169,8 @@ namespace RalsaRo
             _ModbusTimer.attach(_TimeOut, timeout);                 // Normally, the serial packet will be received before the timer tops out if all is well
         }
 
+        // The serial event thread and the timer thread both come here; one at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected void _RxInterrupt(object sender, SerialDataReceivedEventArgs e)
         {
             // e is null when _TimeOut calls this handler directly.
@@ -210,6 +214,7 @@ namespace RalsaRo
         }
 
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected void _TimeOut(object sender, ElapsedEventArgs e)       // Timeout interrupt - for either the 3.5 frame delay and the response timeout
         {
             // INIT expires after 3.5 character times of silence, which marks the line idle, and
@@ -225,11 +230,12 @@ namespace RalsaRo
             else if (status.mode == Interface_Modes.M_MB_WAIT)
             {
                 // 5 bytes is the size of an exception reply (slave, function with top bit set,
-                // code, two CRC bytes). It stays below the receive threshold, so the buffer is
-                // read here rather than waiting for an event.
+                // code, two CRC bytes), which follows the echo when there is one. It stays below
+                // the receive threshold, so the buffer is read here rather than waiting for an
+                // event.
                 if (_serial.BytesToRead == _EchoCount + _ExpectedRxCount ||        // Sometimes an echoed frame is directly received after a dIfferent length request frame.
                                                                                     // This forces reading of the buffer if necessary.
-                    _serial.BytesToRead == 5)                                       // If there is no aswer, there should be 5 bytes anyway, cancel the request,
+                    _serial.BytesToRead == _EchoCount + 5)                          // If there is no aswer, there should be 5 bytes anyway, cancel the request,
                 {
                     _RxInterrupt(sender, null);
                 }
@@ -433,7 +439,9 @@ namespace RalsaRo
 
         protected void MB_MultipleWrite(byte Slave, UInt16 Address, byte NoOfWords, byte[] WriteData, UInt16 WriteIndex)
         {
-            if (NoOfWords < 1 || NoOfWords > 125)
+            // 123 words is the most that fits _TxBuffer: 1 preamble + 7 header bytes + 246 data
+            // bytes + 2 CRC = 256.
+            if (NoOfWords < 1 || NoOfWords > 123)
                 return;
 
             status.mode = Interface_Modes.M_MB_SF;                                         // Setup frame
@@ -611,11 +619,12 @@ namespace RalsaRo
                 // shifted out after sending.
                 status.return_code = Interface_Returns.R_MB_MM;                 // Message does not match the command sent...
             }
-            else if (_RxCount==_TxCount && status.command != Interface_Commands.MB_MK && status.command != Interface_Commands.MB_WC &&          // MAKE SURE DATA DOESNT ECHO!!!
+            else if (_RxCount == _TxCount - (_PreAmble ? 1 : 0) && _RxBuffer.Take(_RxCount).SequenceEqual(_TxBuffer.Take(_RxCount)) && status.command != Interface_Commands.MB_MK && status.command != Interface_Commands.MB_WC &&          // MAKE SURE DATA DOESNT ECHO!!!
                                            status.command != Interface_Commands.MB_WR && status.command != Interface_Commands.MB_UC)        
             {
-                // A reply exactly as long as the sent frame is taken as the request echoed back.
-                // The listed commands are exempt because their genuine reply can have that length.
+                // A reply that repeats the sent frame (without its preamble) byte for byte is taken
+                // as the request echoed back. The listed commands are exempt because their genuine
+                // reply repeats the request.
                 status.return_code = Interface_Returns.R_MB_MM;                 // Message does not match the command sent...
             }
             else

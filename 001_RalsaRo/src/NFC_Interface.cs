@@ -45,7 +45,10 @@ namespace RalsaRo
 			{
 				if (ModWinsCard.SCardConnect(hContext, CardReader, 2, 3, ref hCard, ref Protocol) != 0)
 				{
+					// The next try establishes a context of its own.
+					ModWinsCard.SCardReleaseContext(hContext);
 					opened = false;
+					hContext = 0;
 				}
 				else
 				{
@@ -291,6 +294,12 @@ namespace RalsaRo
 				{
 					_NFCTimer.Dispose();
 					_NFCTimer = null;
+				}
+				if (opened)
+				{
+					ModWinsCard.SCardDisconnect(hCard, 0);
+					ModWinsCard.SCardReleaseContext(hContext);
+					opened = false;
 				}
 				SendBuffer = null;
 				ReceiveBuffer = null;

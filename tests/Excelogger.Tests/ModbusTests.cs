@@ -48,9 +48,10 @@ public class ModbusTests
             single.address2 = 4; single.data2 = new byte[] { 0x22, 0x11 };
             InterfaceRequest multiple = Request(16, 1, finish);
             multiple.address2 = 5; multiple.quantity2 = 2; multiple.data2 = new byte[] { 0x44, 0x33, 0x66, 0x55 };
-            byte[] readback = new byte[2];
+            // Reading 5 words while writing 1 gives a reply as long as the request: 15 bytes.
+            byte[] readback = new byte[10];
             InterfaceRequest readwrite = Request(0x17, 1, finish);
-            readwrite.address1 = 10; readwrite.quantity1 = 1; readwrite.data1 = readback;
+            readwrite.address1 = 10; readwrite.quantity1 = 5; readwrite.data1 = readback;
             readwrite.address2 = 11; readwrite.quantity2 = 1; readwrite.data2 = new byte[] { 0x88, 0x77 };
             byte[] coils = new byte[2];
             InterfaceRequest readcoils = Request(1, 1, finish);
@@ -66,7 +67,7 @@ public class ModbusTests
             Assert.Equal(0x1122, slave.Registers[4]);
             Assert.Equal(0x3344, slave.Registers[5]);
             Assert.Equal(0x5566, slave.Registers[6]);
-            Assert.Equal(new byte[] { 0x55, 0x55 }, readback);
+            Assert.Equal(new byte[] { 0x55, 0x55, 0x88, 0x77, 0, 0, 0, 0, 0, 0 }, readback);
             Assert.Equal(0x7788, slave.Registers[11]);
             Assert.Equal(new byte[] { 0x08, 0x02 }, coils);
             Assert.Equal(new[] { true, false, true, false, false, false, false, false, false, true },

@@ -29,6 +29,7 @@ public class NfcTests
     [Fact]
     public void EmptyReaderNameTimesOut()
     {
+        int contexts = ModWinsCard.Contexts.Count;
         using (InterfaceRequestList list = new InterfaceRequestList(new NFC_Interface("")))
         {
             Interface_Status status = Interface_Status.StatusIdle;
@@ -36,5 +37,7 @@ public class NfcTests
             Assert.True(Pump.Until(() => status != Interface_Status.StatusIdle, 2000));
             Assert.Equal(Interface_Status.StatusTimeout, status);
         }
+        // Each failed connect releases the context it established.
+        Assert.Equal(contexts, ModWinsCard.Contexts.Count);
     }
 }

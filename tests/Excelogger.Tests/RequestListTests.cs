@@ -66,4 +66,53 @@ public class RequestListTests
             Assert.Equal(0, list.Diagnostics.BadCommCount + list.Diagnostics.TimeoutCount + list.Diagnostics.BadInARowMax);
         }
     }
+
+    [Fact]
+    public void StatusOfARequestThatLeftTheHeadIsNotCreditedToTheNext()
+    {
+        for (int i = 0; i < ModWinsCard.Tag.Length; i++)
+            ModWinsCard.Tag[i] = (byte)i;
+        using (InterfaceRequestList list = new InterfaceRequestList(new NFC_Interface("reader")))
+        {
+            // The head is removed by RemoveSlave once sent, before the list has taken its reply.
+            byte[] data = new byte[4];
+            bool done = false;
+            list.InsertAtEnd(Read(2, a => 0));
+            list.InsertAtEnd(new InterfaceRequest { command = 3, slave = 1, address1 = 4, quantity1 = 2, data1 = data, onfinish = a => { done = true; return 0; } });
+            list.Process();
+            list.RemoveSlave(2);
+            Assert.True(Pump.Until(() => done, 2000));
+            Assert.Equal(new byte[] { 16, 17, 18, 19 }, data);
+
+            // The head's callback pauses the list and drops the head; the list is unpaused later.
+            data = new byte[4];
+            done = false;
+            list.InsertAtEnd(Read(1, a => { list.IsPaused = true; return 1; }));
+            list.InsertAtEnd(new InterfaceRequest { command = 3, slave = 1, address1 = 4, quantity1 = 2, data1 = data, onfinish = a => { done = true; return 0; } });
+            Assert.True(Pump.Until(() => list.IsPaused, 2000));
+            list.IsPaused = false;
+            Assert.True(Pump.Until(() => done, 2000));
+            Assert.Equal(new byte[] { 16, 17, 18, 19 }, data);
+        }
+    }
+
+    [Fact]
+    public void OnfinishMayRemoveItsOwnRequestOrClearTheList()
+    {
+        for (int i = 0; i < ModWinsCard.Tag.Length; i++)
+            ModWinsCard.Tag[i] = (byte)i;
+        using (InterfaceRequestList list = new InterfaceRequestList(new NFC_Interface("reader")))
+        {
+            InterfaceRequest own = null;
+            own = Read(1, a => { list.RemoveRequest(own); return 0; });
+            byte[] data = new byte[4];
+            bool cleared = false;
+            list.InsertAtEnd(own);
+            list.InsertAtEnd(new InterfaceRequest { command = 3, slave = 1, address1 = 4, quantity1 = 2, data1 = data, onfinish = a => { list.ClearList(); cleared = true; return 0; } });
+
+            Assert.True(Pump.Until(() => cleared, 2000));
+            Assert.Equal(new byte[] { 16, 17, 18, 19 }, data);
+            Assert.False(Pump.Until(() => list.SizeOfList() != 0, 100));
+        }
+    }
 }
