@@ -51,6 +51,14 @@ public class ExcelogTests
             Assert.Equal(0, slave.Registers[1]);
             Assert.Equal(25.0f, BitConverter.ToSingle(BitConverter.GetBytes(slave.Registers[2] | (slave.Registers[3] << 16)), 0));
             Assert.Equal(2, slave.Registers[4]);
+
+            // A second run on the same tester gives the whole report again.
+            finished = false;
+            tester.Start(a => { finished = true; return 0; });
+            Assert.True(Pump.Until(() => finished, 200000));
+            Assert.Equal(14, tester.SelfTestFile.Count);
+            Assert.Equal("J,100.0,100.0,100.0,100.0,100.0,", tester.SelfTestFile[7]);
+            Assert.Equal(7, slave.Registers[0x8A]);
         }
     }
 

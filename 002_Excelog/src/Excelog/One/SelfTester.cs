@@ -92,15 +92,21 @@ namespace Excelog.One
         {
             _finish = finish;
 
+            // A second run starts again from the first step and type.
+            step = 0;
+            tc_type = 0;
+            _data_valid = false;
+
             self_test_file.Clear();
             self_test_file.Add("Self-test file");
             self_test_file.Add("Date/time:," + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             self_test_file.Add("");
 
             if (_timer == null)
+            {
                 _timer = new System.Timers.Timer();
-
-            _timer.Elapsed += new System.Timers.ElapsedEventHandler(_timer_Elapsed);
+                _timer.Elapsed += new System.Timers.ElapsedEventHandler(_timer_Elapsed);
+            }
 
             // Settling time allowed after each simulated temperature is written, before the
             // reading is taken.
@@ -236,7 +242,11 @@ namespace Excelog.One
                     _data_valid = true;
 
                     if (_timer != null)
+                    {
+                        // Start makes a new one for the next run.
                         _timer.Dispose();
+                        _timer = null;
+                    }
 
                     if (_finish != null)
                         _finish(0);
