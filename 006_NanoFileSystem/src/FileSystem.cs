@@ -187,6 +187,9 @@ namespace NanoFileSystem
                         Nano_FS_root.AddRange(binary_file);
 
                         read_count += (finish_address - address);
+                        // The finished read now counts in read_count, so none of it is left in
+                        // progress2.
+                        progress2 = 0;
                         progress1 = (read_count + (progress2 / 100.0f) * (finish_address - address)) / file_system_size * 100;
                         OnPropertyChanged("FileSystemProgress");
 
@@ -395,6 +398,9 @@ namespace NanoFileSystem
                     if (step == 6)
                     {
                         read_count += (finish_address - address);
+                        // The finished read now counts in read_count, so none of it is left in
+                        // progress2.
+                        progress2 = 0;
                         progress1 = (read_count + (progress2 / 100.0f) * (finish_address - address)) / file_system_size * 100;
                         OnPropertyChanged("FileSystemProgress");
 

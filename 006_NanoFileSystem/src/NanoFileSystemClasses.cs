@@ -53,7 +53,7 @@ namespace NanoFileSystem
 			{
 				// With no terminator in the 16 bytes, IndexOf returns -1, Substring throws, and
 				// the catch keeps the full padded name.
-				name = name.Substring(0, name.IndexOf("\0"));
+				name = name.Substring(0, name.IndexOf('\0'));
 			}
 			catch
 			{
@@ -96,7 +96,7 @@ namespace NanoFileSystem
 			{
 				// A name that fills all 20 bytes has no terminator; the throw is swallowed and the
 				// raw 20 characters remain.
-				name = name.Substring(0, name.IndexOf("\0"));
+				name = name.Substring(0, name.IndexOf('\0'));
 			}
 			catch
 			{
@@ -126,7 +126,7 @@ namespace NanoFileSystem
 			name = System.Text.Encoding.ASCII.GetString(data, offset + 4, 20);
 			try
 			{
-				name = name.Substring(0, name.IndexOf("\0"));
+				name = name.Substring(0, name.IndexOf('\0'));
 			}
 			catch
 			{
@@ -376,9 +376,9 @@ namespace NanoFileSystem
 						// In this layout the signed field at offset 4 is battery millivolts, so
 						// 4100 gives 4.100.
 						V_batt = ((float)fPa / 1000.0f);
-						// Unlike FileTypeLogData, the 12 bits are not sign-extended, so a negative
-						// junction reading shows as a large positive value.
-						T_JCT = (float)(temp & 0x0fff) / 10.0f;
+						// As in FileTypeLogData, bit 11 is the sign of the 12-bit field, so 0x0FF6
+						// gives -1.0.
+						T_JCT = (short)((temp & 0x0800) == 0x0800 ? temp | 0xf000 : temp & 0x0fff) / 10.0f;
 						charge_mode = (temp & 0xf000) >> 12;
 
 						// Epoch seconds are added to local midnight, then converted again; the

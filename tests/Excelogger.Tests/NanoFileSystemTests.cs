@@ -155,7 +155,7 @@ public class NanoFileSystemTests
     }
 
     [Fact]
-    public void BatteryLogSignExtendsTheColdJunction()
+    public void BatteryAndV1LogsSignExtendTheColdJunction()
     {
         Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         byte[] data = new byte[32];
@@ -169,6 +169,13 @@ public class NanoFileSystemTests
         string[] row = file.CSV[2].Split(',');
         Assert.Equal(new[] { "0", "100.000", "-2.0" }, new[] { row[1], row[2], row[3] });
         Assert.Equal("2", row[7]);
+
+        data = new byte[8];
+        Record(data, 0, 500, 4100, 0x2FEC);                // 4.100 V, CJ -2.0, charge mode 2
+        file = new NanoFileSystemRecoveredFile("LOG", NanoFileSystemFileType.NANO_FS_FILE_LOGv1);
+        file.SetData(new List<byte>(data));
+        file.ConvertToCSV();
+        Assert.EndsWith(",0,-2.0,4.100,2,", file.CSV[2]);
     }
 
     [Fact]
