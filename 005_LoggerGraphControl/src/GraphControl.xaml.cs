@@ -959,7 +959,7 @@ namespace LoggerGraphControl
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            if (graphpoints != null && e.LeftButton == MouseButtonState.Pressed)
+            if (graphpoints != null && graphpoints.Count > 0 && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point current_mousepos = e.GetPosition(this);
                 // Dragging right makes the offset larger, which scrolls back in history by one
@@ -1032,6 +1032,13 @@ namespace LoggerGraphControl
             if ((e.LeftButton != MouseButtonState.Pressed) && (e.RightButton != MouseButtonState.Pressed))
             {
                 Point current_mousepos = e.GetPosition(this);
+
+                // A notch not yet drawn has left gridwidth at the width of an older zoom.
+                if (zoom_changed)
+                {
+                    Grid_SizeChangedCalc(null, null);
+                    zoom_changed = false;
+                }
 
                 double sensorwidth = gridwidth;
                 
