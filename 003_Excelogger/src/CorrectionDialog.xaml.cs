@@ -159,7 +159,7 @@ namespace Excelogger
                 // used when the field was filled.
                 gain = Convert.ToSingle(GainValue);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(0.5f, 2.0f, "{0:F1}"), L_CorrectionSpan, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -179,7 +179,7 @@ namespace Excelogger
                 // device units. The message converts those limits into display units.
                 offset = Units.Instance.DeFormatDiff(Convert.ToSingle(OffsetValue));
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(Units.Instance.FormatDiff(-10), Units.Instance.FormatDiff(10), "{0:F1}"), L_CorrectionOffset, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -211,10 +211,12 @@ namespace Excelogger
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             // The error is checked before pending, so a failed write stops polling even if a write
-            // is still reported pending. The dialog stays open after an error.
+            // is still reported pending. The dialog stays open after an error, with Apply back on
+            // so that the user can try again.
             if ((bool) _device.Command("WriteError"))
             {
                 dispatcherTimer.Stop();
+                ApplyEnabled = true;
                 MessageBox.Show(Translation.Instance.L_SaveError, L_Correction, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
@@ -226,6 +228,15 @@ namespace Excelogger
             // True only after the device reports neither an error nor a pending write.
             DialogResult = true;
             Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // A write still pending when the dialog is closed is not waited for: the polling
+            // stops with the window.
+            if (dispatcherTimer != null)
+                dispatcherTimer.Stop();
+            base.OnClosed(e);
         }
     }
 }

@@ -167,7 +167,7 @@ namespace Excelogger
             {
                 sample_period = Convert.ToInt32(SamplePeriodValue);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(1, 86400, "{0:F0}"), L_SamplePeriod, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -186,7 +186,7 @@ namespace Excelogger
             {
                 no_of_samples = Convert.ToInt32(NoOfSamplesValue);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(0, 86400, "{0:F0}"), L_NoOfSamples, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

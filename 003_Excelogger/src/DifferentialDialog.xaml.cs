@@ -501,7 +501,7 @@ namespace Excelogger
                     // and leaves the dialog open with nothing sent.
                     newInterval = Convert.ToUInt16(SamplePeriodValue);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     MessageBox.Show(Translation.Instance.L_EnterRange(1, 60, formatOutput: "{0:F0}"), L_SamplePeriod, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -576,7 +576,7 @@ namespace Excelogger
         /// <summary>
         /// The error check runs before the pending check, so a reported error ends polling even
         /// while a write is still marked pending. On success the dialog closes with DialogResult
-        /// true. On error it stays open.
+        /// true. On error it stays open, with Apply back on so that the user can try again.
         /// </summary>
         void dispatcherTimer_Tick(object sender, EventArgs e)
         {
@@ -585,6 +585,7 @@ namespace Excelogger
             {
                 //Error Occurred
                 dispatcherTimer.Stop();
+                ApplyEnabled = true;
                 MessageBox.Show(Translation.Instance.L_SaveError, L_Differential, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else if ((bool)_device.Command("WritePending"))
@@ -598,6 +599,15 @@ namespace Excelogger
                 DialogResult = true;
                 Close();
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // A write still pending when the dialog is closed is not waited for: the polling
+            // stops with the window.
+            if (dispatcherTimer != null)
+                dispatcherTimer.Stop();
+            base.OnClosed(e);
         }
     }
 }

@@ -176,7 +176,10 @@ namespace Excelogger
             _request_list = request_list;
             _request_list.Diagnostics.PropertyChanged += new PropertyChangedEventHandler(Diagnostics_PropertyChanged);
 
-            return base.ShowDialog(); ;
+            bool? result = base.ShowDialog();
+            // The closed dialog no longer listens.
+            _request_list.Diagnostics.PropertyChanged -= new PropertyChangedEventHandler(Diagnostics_PropertyChanged);
+            return result;
         }
 
         /// <summary>

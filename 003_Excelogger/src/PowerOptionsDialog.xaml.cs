@@ -136,7 +136,7 @@ namespace Excelogger
                 // text throws FormatException.
                 idleTime = Convert.ToInt32(IdleTimeValue);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(1, 60, "{0:F0}") , L_IdleTime, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -180,6 +180,8 @@ namespace Excelogger
             if ((bool)_device.Command("WriteError"))
             {
                 dispatcherTimer.Stop();
+                // Apply comes back so that the user can try the write again.
+                ApplyEnabled = true;
                 MessageBox.Show(Translation.Instance.L_SaveError, L_PowerOptions, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
             else if ((bool)_device.Command("WritePending"))
@@ -193,6 +195,15 @@ namespace Excelogger
                 DialogResult = true;
                 Close();
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // A write still pending when the dialog is closed is not waited for: the polling
+            // stops with the window.
+            if (dispatcherTimer != null)
+                dispatcherTimer.Stop();
+            base.OnClosed(e);
         }
     }
 }

@@ -65,7 +65,9 @@ namespace Excelogger
         /// <summary>
         /// The live readings block is 308 bytes and is fetched in three segments that start at
         /// T_IN, V_IN_CAL and Q. The index values here are the offsets that Process decodes from,
-        /// so changing one means changing the matching loop offset in Process too.
+        /// so changing one means changing the matching loop offset in Process too. The second
+        /// segment runs to the end of T_AVG at byte 240 and the third starts at 224: each is
+        /// decoded as soon as it is read, so the 16 bytes they share do no harm.
         /// </summary>
         public enum excelog6_wr_address_t
         {
@@ -102,8 +104,8 @@ namespace Excelogger
             iR_IN = 152,
             iR_IN_CAL = 160,
             iT_MAX = 168,
-            iT_MIN = 176,
-            iT_AVG = 200,
+            iT_MIN = 192,
+            iT_AVG = 216,
             iQ = 224,
             iT_STD = 248,
             iT_DISP = 272,
@@ -572,7 +574,7 @@ namespace Excelogger
 
         /// <summary>
         /// Queues the read for the current segment of the live readings block. Segment 0 reads 60
-        /// registers (bytes 0 to 119). Segment 1 reads 52 registers (bytes 120 to 223). Segment 2
+        /// registers (bytes 0 to 119). Segment 1 reads 60 registers (bytes 120 to 239). Segment 2
         /// reads 42 registers (bytes 224 to 307, the end of the 308-byte buffer). Any other value
         /// of wr_index restarts at segment 0.
         /// </summary>
@@ -605,7 +607,7 @@ namespace Excelogger
                         address1 = (ushort)excelog6_wr_address_t.aV_IN_CAL,
                         data1 = _WRReadData,
                         index1 = (ushort)excelog6_wr_index_t.iV_IN_CAL,
-                        quantity1 = 52,
+                        quantity1 = 60,
                         onfinish = new InterfaceRequestFunction(Process),
                         repeat = false,
                         attempt = 0
@@ -781,24 +783,25 @@ namespace Excelogger
         protected void SynchroniseTime()
         {
             Byte[] singlebyte = new Byte[4];
-            // DateTime.Now is read separately for each field, so a call that crosses a second or
-            // minute boundary can mix values from two moments.
-            singlebyte = BitConverter.GetBytes((uint)((DateTime.Now.Year - 1900)));
+            // Every field comes from the one moment, so a call that crosses a second or minute
+            // boundary cannot mix values from two.
+            DateTime now = DateTime.Now;
+            singlebyte = BitConverter.GetBytes((uint)((now.Year - 1900)));
 
             Byte[] minutebyte = new Byte[4];
-            minutebyte = BitConverter.GetBytes((uint)(DateTime.Now.Month - 1));
+            minutebyte = BitConverter.GetBytes((uint)(now.Month - 1));
 
             Byte[] hourbyte = new Byte[4];
-            hourbyte = BitConverter.GetBytes((uint)(DateTime.Now.Day));
+            hourbyte = BitConverter.GetBytes((uint)(now.Day));
 
             Byte[] daybyte = new Byte[4];
-            daybyte = BitConverter.GetBytes((uint)DateTime.Now.Hour);
+            daybyte = BitConverter.GetBytes((uint)now.Hour);
 
             Byte[] monthbyte = new Byte[4];
-            monthbyte = BitConverter.GetBytes((uint)DateTime.Now.Minute);
+            monthbyte = BitConverter.GetBytes((uint)now.Minute);
 
             Byte[] yearbyte = new Byte[4];
-            yearbyte = BitConverter.GetBytes((uint)DateTime.Now.Second);
+            yearbyte = BitConverter.GetBytes((uint)now.Second);
 
             _TimeWriteData[20] = singlebyte[0];
             _TimeWriteData[21] = singlebyte[1];
@@ -1316,7 +1319,8 @@ namespace Excelogger
                 {
                     throw new ArgumentException("Invalid channel", command);
                 }
-                if ((inputtype < 0) || (inputtype > 15))
+                // InputMin, InputMax and L_Types hold 15 types.
+                if ((inputtype < 0) || (inputtype > 14))
                 {
                     throw new ArgumentException("Invalid input type", command);
                 }
@@ -1368,7 +1372,8 @@ namespace Excelogger
                 int channel = (int)args[0];
                 int coldjunction = (int)args[1];
 
-                if ((channel < 0) || (channel > 5))
+                // Only channels 1 to 4 have a cold-junction register; GraphData1 follows them.
+                if ((channel < 0) || (channel > 3))
                 {
                     throw new ArgumentException("Invalid channel", command);
                 }
@@ -1719,8 +1724,8 @@ namespace Excelogger
                     for (int i = 0; i < 6; i++)
                     {
                         wr.T_MAX[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(168 + (i * 4)));
-                        wr.T_MIN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(176 + (i * 4)));
-                        wr.T_AVG[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(200 + (i * 4)));
+                        wr.T_MIN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(192 + (i * 4)));
+                        wr.T_AVG[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(216 + (i * 4)));
                     }
                     for (int i = 0; i < 4; i++)
                     {

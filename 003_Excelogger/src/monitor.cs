@@ -451,8 +451,9 @@ namespace Excelogger
                 if (_device != null && _device.DataValid())
                 {
                     CH1.TemperatureLabel = (String)_device.Command("GetTemperatureString", 0);
-                    // This shows one decimal; for example, 23.456 displays as "23.5".
-                    Details.CJValueLabel = String.Format("{0:F1}", (float)_device.Get("T_CJ[0]"));
+                    // This shows one decimal in the unit selected; for example, 23.456 displays as
+                    // "23.5".
+                    Details.CJValueLabel = String.Format("{0:F1}", Units.Instance.Format((float)_device.Get("T_CJ[0]")));
                     Details.mVValueLabel = (String)_device.Command("GetVoltageString", 0);
                 }
                 else
