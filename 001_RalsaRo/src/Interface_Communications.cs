@@ -581,7 +581,6 @@ namespace RalsaRo
             // and the interface status is not reset here.
             while (true)
             {
-                InterfaceRequest current = _FirstRequest;
                 _FirstRequest = _FirstRequest.next;
                 if (_FirstRequest == null)
                 {

@@ -25,8 +25,8 @@ namespace RalsaRo
 		/// </summary>
 		StatusTimeout,
 		/// <summary>
-		/// Members after StatusIdle take consecutive values, so this is 4. Inserting or reordering
-		/// members shifts every later value.
+		/// The reply did not match the request: another slave or function, or the request echoed
+		/// back.
 		/// </summary>
 		StatusMismatch,
 		/// <summary>
@@ -38,7 +38,7 @@ namespace RalsaRo
 		/// </summary>
 		StatusException,
 		/// <summary>
-		/// This is 7, and StatusAborted follows as 8.
+		/// The interface returned a code that none of the states above stands for.
 		/// </summary>
 		StatusUnknown,
 		/// <summary>

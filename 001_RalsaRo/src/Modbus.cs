@@ -108,9 +108,6 @@ namespace RalsaRo
             _ModbusTimer = new PrinorixTimers.Timeout();    // Create timer object
             SetSerial(BaudRate, parity, stopbits, Bits, PreAmble);
             SetDelay(0.02f);                 // 20 ms as default
-            // The status object the state machine writes to is created here before any request can
-            // run.
-            status = new InterfaceStatus();
             _RxCount = 0;                    // Init counters
             _RxBuffer = new byte[256];       // Allocate buffer memory
             _TxBuffer = new byte[256];
@@ -177,7 +174,7 @@ namespace RalsaRo
 
                 for (i = 0; i < FrameLength; i++)
                 {
-                    _serial.putc((byte)_TxBuffer[i]);  // Send data
+                    _serial.putc(_TxBuffer[i]);  // Send data
                 }
 
                 // Remove for self test only as a preamble ID cancels crc error
@@ -198,7 +195,7 @@ namespace RalsaRo
 			    // Reply window: _T1_5 / 1.5 is one character time, allowed 7.5 times per expected
 			    // byte, plus _RxDelay. At 9600 baud reading 2 words (9 bytes): 1.146 ms x 2.5 x 9
 			    // x 3 = 77.3 ms, plus 20 ms gives about 97 ms.
-			    float timeout = (_T1_5 / 1.5f) *  2.5f  * (float)_ExpectedRxCount * 3f + _RxDelay;
+			    float timeout = (_T1_5 / 1.5f) *  2.5f  * _ExpectedRxCount * 3f + _RxDelay;
                 _ModbusTimer.attach(_TimeOut, timeout);    // Update the system tick
                 _TxCount = FrameLength;                         // Record TX count for comparitor
 
@@ -246,7 +243,7 @@ namespace RalsaRo
                 {
                     // After the first bytes arrive, the timer is restarted without _RxDelay, which
                     // only covers the slave's initial response time.
-                    float timeout = (_T1_5 / 1.5f) * 2.5f  * (float)_ExpectedRxCount * 3f; // Allow enough time for next Rx Interrupt
+                    float timeout = (_T1_5 / 1.5f) * 2.5f  * _ExpectedRxCount * 3f; // Allow enough time for next Rx Interrupt
                     _ModbusTimer.attach(_TimeOut, timeout);
                     status.mode = Interface_Modes.M_MB_RX;
                 }
@@ -425,7 +422,7 @@ namespace RalsaRo
                 }
 
                 _TxBuffer[i++] = Slave;                             // Start building message
-                _TxBuffer[i++] = 0x03;                              // Function code = Read holding register
+                _TxBuffer[i++] = (byte)Interface_Commands.MB_RD;    // Function code = Read holding register
                 _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
                 _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
                 // The quantity is at most 125, so its high byte is 0.
@@ -469,7 +466,7 @@ namespace RalsaRo
                 }
 
                 _TxBuffer[i++] = Slave;                             // Start building message
-                _TxBuffer[i++] = 0x01;                              // Function code = Read coils
+                _TxBuffer[i++] = (byte)Interface_Commands.MB_RC;    // Function code = Read coils
                 _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
                 _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
                 _TxBuffer[i++] = (byte)((NoOfCoils & 0xFF00) >> 8); // Ncoils - MSB
@@ -503,7 +500,7 @@ namespace RalsaRo
             }
 
             _TxBuffer[i++] = Slave;                             // Start building message
-            _TxBuffer[i++] = 0x06;                              // Function code = Write holding register
+            _TxBuffer[i++] = (byte)Interface_Commands.MB_WR;    // Function code = Write holding register
             _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
             _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
             // The caller's buffer holds each 16-bit value low byte first, while Modbus sends the
@@ -543,7 +540,7 @@ namespace RalsaRo
                 }
 
                 _TxBuffer[i++] = Slave;                             // Start building message
-                _TxBuffer[i++] = 0x10;                              // Function code = write multiple registers
+                _TxBuffer[i++] = (byte)Interface_Commands.MB_MW;    // Function code = write multiple registers
                 _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
                 _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
                 _TxBuffer[i++] = 0x00;                              // Nwords - MSB always zero
@@ -594,7 +591,7 @@ namespace RalsaRo
                 int NoOfBytes = (NoOfCoils + 7) / 8;                // One bit per coil, packed as they are read
 
                 _TxBuffer[i++] = Slave;                             // Start building message
-                _TxBuffer[i++] = 0x0F;                              // Function code = write multiple coils
+                _TxBuffer[i++] = (byte)Interface_Commands.MB_MC;    // Function code = write multiple coils
                 _TxBuffer[i++] = (byte)((Address & 0xFF00) >> 8);   // 16 bit address - MSB
                 _TxBuffer[i++] = (byte)(Address & 0x00FF);          // LSB
                 _TxBuffer[i++] = (byte)((NoOfCoils & 0xFF00) >> 8); // Ncoils - MSB
@@ -635,8 +632,6 @@ namespace RalsaRo
                 PurgeRX();
 
                 _RxCount = 0;                               // Reset receive count
-
-                _RxCount = 0;                               // Reset receive count
                 // Only the read part comes back, so the reply length follows the read word count
                 // alone.
                 _ExpectedRxCount = 5 + (NoOfReadWords * 2); // 2 x 2Byte words, plus header, plus CRC
@@ -648,7 +643,7 @@ namespace RalsaRo
                 }
 
                 _TxBuffer[i++] = Slave;                                           // Start building message
-                _TxBuffer[i++] = 0x17;                                            // Function code = Read/write multiple registers
+                _TxBuffer[i++] = (byte)Interface_Commands.MB_RW;                  // Function code = Read/write multiple registers
                 _TxBuffer[i++] = (byte)((ReadAddress & 0xFF00) >> 8);               // 16 bit address - MSB
                 _TxBuffer[i++] = (byte)(ReadAddress & 0x00FF);                      // LSB
                 _TxBuffer[i++] = 0x00;                                            // Read Nwords - Always 0
@@ -691,8 +686,8 @@ namespace RalsaRo
             }
 
             _TxBuffer[i++] = Slave;                          // Start building message
-            _TxBuffer[i++] = 0x50;                           // Function code = Unlock registers
-            _TxBuffer[i++] = 0xAA;                           // Fixed value
+            _TxBuffer[i++] = (byte)Interface_Commands.MB_UC; // Function code = Unlock registers
+            _TxBuffer[i++] = (byte)Interface_Commands.MB_UK; // Fixed value
 
             _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);                       // Close message with CRC
 

@@ -72,8 +72,6 @@ namespace RalsaRo
             SetSerial(BaudRate, parity, stopbits, Bits, PreAmble);
             SetDelay(0.02f);                                                // Used simple results for now - Ive had issues with timeout being below 10mS
 
-            status = new InterfaceStatus();
-
             _RxCount = 0;
 
             _RxBuffer = new byte[256];                                      // Allows room for 2 frames, incase the echo pulse is slow...
@@ -316,8 +314,8 @@ namespace RalsaRo
             }
 
             _TxBuffer[i] = Slave; i++;
-            _TxBuffer[i] = 0x50; i++;
-            _TxBuffer[i] = 0xAA; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_UC; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_UK; i++;
 
             _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);
 
@@ -391,10 +389,10 @@ namespace RalsaRo
             }
 
             _TxBuffer[i] = Slave; i++;                                                     // Build frame
-            _TxBuffer[i] = (byte)0x03; i++;
+            _TxBuffer[i] = (byte)Interface_Commands.MB_RD; i++;
             _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(Address & 0xFF); i++;
-            _TxBuffer[i] = (byte)0x00; i++;
+            _TxBuffer[i] = 0x00; i++;
             _TxBuffer[i] = NoOfWords; i++;
             
             _CRC.Append_CRC(_TxBuffer, ref i, _PreAmble);                                  // Place CRC at the end
@@ -465,10 +463,10 @@ namespace RalsaRo
             _TxBuffer[i] = (byte)Interface_Commands.MB_MW; i++;
             _TxBuffer[i] = (byte)((Address & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(Address & 0xFF); i++;
-            _TxBuffer[i] = (byte)0x00; i++;
+            _TxBuffer[i] = 0x00; i++;
             _TxBuffer[i] = NoOfWords; i++;
             // Byte count of the data that follows, two per word.
-            _TxBuffer[i] = (byte)((NoOfWords * 2)); i++;
+            _TxBuffer[i] = (byte)(NoOfWords * 2); i++;
 
             for (int count = 0; count < NoOfWords; count++)                                 // Add the associated data
             {
@@ -546,7 +544,6 @@ namespace RalsaRo
             PurgeRX();
 
             _RxCount = 0;                                                   // Setup frame
-            _RxCount = 0;
             _ExpectedRxCount = 5 + NoOfReadWords * 2;
 
             int i = 0;                                                      // Build frame
@@ -560,13 +557,13 @@ namespace RalsaRo
             _TxBuffer[i] = (byte)Interface_Commands.MB_RW; i++;
             _TxBuffer[i] = (byte)((ReadAddress & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(ReadAddress & 0xFF); i++;
-            _TxBuffer[i] = (byte)0x00; i++;
+            _TxBuffer[i] = 0x00; i++;
             _TxBuffer[i] = NoOfReadWords; i++;
             _TxBuffer[i] = (byte)((WriteAddress & 0xFF00) >> 8); i++;
             _TxBuffer[i] = (byte)(WriteAddress & 0xFF); i++;
-            _TxBuffer[i] = (byte)0x00; i++;
+            _TxBuffer[i] = 0x00; i++;
             _TxBuffer[i] = NoOfWriteWords; i++;
-            _TxBuffer[i] = (byte)((NoOfWriteWords * 2)); i++;
+            _TxBuffer[i] = (byte)(NoOfWriteWords * 2); i++;
 
             for (int count = 0; count < NoOfWriteWords; count++)           // Add the associated data
             {
