@@ -4,7 +4,7 @@ namespace Excelog.One
 {
     /// <summary>
     /// A block of Excelog-One holding registers at one slave address, read in one request into
-    /// _ReadData (LSB first per register) and decoded by the derived block. Writes use command 16
+    /// _ReadData (LSB first per register) and decoded by the derived block. Writes use MB_MW
     /// only, so NFC_Interface could carry them too.
     /// </summary>
     public abstract class RegisterBlock
@@ -34,7 +34,7 @@ namespace Excelog.One
         {
             InterfaceRequest req = new InterfaceRequest
             {
-                command = 3,
+                command = (byte)Interface_Commands.MB_RD,
                 slave = _SlaveAddress,
                 address1 = _Address,
                 data1 = _ReadData,
@@ -62,7 +62,7 @@ namespace Excelog.One
         {
             InterfaceRequest req = new InterfaceRequest
             {
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 slave = _SlaveAddress,
                 address2 = Address,
                 data2 = _WriteData,

@@ -257,9 +257,7 @@ namespace Excelog.One
 
         protected void SetupTemperature()
         {
-            float temp           = thermocouple_temps[tc_type][temp_index];
-
-            _settings.WriteSelfTest(thermocouple_types[tc_type], 3,  temp, Progress);
+            _settings.WriteSelfTest(thermocouple_types[tc_type], 3, thermocouple_temps[tc_type][temp_index], Progress);
         }
 
         protected string line = "";
