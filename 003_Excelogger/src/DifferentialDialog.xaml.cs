@@ -478,7 +478,7 @@ namespace Excelogger
 
             // Blocks until the window closes. The result is true only when the poll timer saw the
             // write finish without error.
-            return base.ShowDialog(); ;
+            return base.ShowDialog();
         }
 
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
@@ -501,7 +501,7 @@ namespace Excelogger
                     // and leaves the dialog open with nothing sent.
                     newInterval = Convert.ToUInt16(SamplePeriodValue);
                 }
-                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                catch (FormatException)
                 {
                     MessageBox.Show(Translation.Instance.L_EnterRange(1, 60, formatOutput: "{0:F0}"), L_SamplePeriod, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;

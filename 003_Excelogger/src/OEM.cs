@@ -161,7 +161,6 @@ namespace Excelogger
             ExcelogOneLogo = "pack://application:,,,/Icons/Excelog-One-76px.png";
 
             Excelog6EEPROM = new FTDI.FT_XSERIES_EEPROM_STRUCTURE();
-            Excelog6EEPROM = new FTDI.FT_XSERIES_EEPROM_STRUCTURE();
             Excelog6EEPROM.Description = Excelog6_USBName;
             Excelog6EEPROM.Manufacturer = Name;
             Excelog6EEPROM.ManufacturerID = "02";

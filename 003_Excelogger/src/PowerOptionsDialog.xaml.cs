@@ -136,7 +136,7 @@ namespace Excelogger
                 // text throws FormatException.
                 idleTime = Convert.ToInt32(IdleTimeValue);
             }
-            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            catch (FormatException)
             {
                 MessageBox.Show(Translation.Instance.L_EnterRange(1, 60, "{0:F0}") , L_IdleTime, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

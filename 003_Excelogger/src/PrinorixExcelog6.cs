@@ -64,8 +64,7 @@ namespace Excelogger
 
         /// <summary>
         /// The live readings block is 308 bytes and is fetched in three segments that start at
-        /// T_IN, V_IN_CAL and Q. The index values here are the offsets that Process decodes from,
-        /// so changing one means changing the matching loop offset in Process too. The second
+        /// T_IN, V_IN_CAL and Q. Process decodes each field from its index here. The second
         /// segment runs to the end of T_AVG at byte 240 and the third starts at 224: each is
         /// decoded as soon as it is read, so the 16 bytes they share do no harm.
         /// </summary>
@@ -509,15 +508,14 @@ namespace Excelogger
             SetupSRead();
             SetupWRRead();
 
-            // Reads the 12-register clock block into _TimeReadData from offset 0, the offset
-            // iSeconds also names.
+            // Reads the 12-register clock block into _TimeReadData from offset iSeconds.
             InterfaceRequest req = new InterfaceRequest
             {
-                command = 3,
+                command = (byte)Interface_Commands.MB_RD,
                 slave = SlaveAddress,
                 address1 = (ushort)excelog6_time_address_t.aSeconds,
                 data1 = _TimeReadData,
-                index1 = (ushort)excelog6_unlock_index_t.iMode,
+                index1 = (ushort)excelog6_time_index_t.iSeconds,
                 quantity1 = excelog6_time_memory_size / 2,
                 onfinish = new InterfaceRequestFunction(ProcessTime),
                 repeat = true,
@@ -527,7 +525,7 @@ namespace Excelogger
 
             InterfaceRequest req2 = new InterfaceRequest
             {
-                command = 3,
+                command = (byte)Interface_Commands.MB_RD,
                 slave = SlaveAddress,
                 address1 = (ushort)excelog6_dr_address_t.aAlarm1Triggered,
                 data1 = _DRReadData,
@@ -540,11 +538,11 @@ namespace Excelogger
             _RequestList.InsertAtEnd(req2);
 
 
-            // Command 6 writes a single register: the 2 bytes of _UnlockWriteData. repeat is
+            // MB_WR writes a single register: the 2 bytes of _UnlockWriteData. repeat is
             // false, so it is sent once per instance.
             InterfaceRequest req3 = new InterfaceRequest
             {
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 slave = SlaveAddress,
                 address2 = (ushort)excelog6_unlock_address_t.aMode,
                 data2 = _UnlockWriteData,
@@ -558,7 +556,7 @@ namespace Excelogger
 
             InterfaceRequest req4 = new InterfaceRequest
             {
-                command = 3,
+                command = (byte)Interface_Commands.MB_RD,
                 slave = SlaveAddress,
                 address1 = (ushort)excelog6_cal_address_t.attGainx,
                 data1 = _CalReadData,
@@ -586,7 +584,7 @@ namespace Excelogger
                 case 0:
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_wr_address_t.aT_IN,
                         data1 = _WRReadData,
@@ -602,7 +600,7 @@ namespace Excelogger
 
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_wr_address_t.aV_IN_CAL,
                         data1 = _WRReadData,
@@ -618,7 +616,7 @@ namespace Excelogger
 
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_wr_address_t.aQ,
                         data1 = _WRReadData,
@@ -634,7 +632,7 @@ namespace Excelogger
                     wr_index = 0;
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_wr_address_t.aT_IN,
                         data1 = _WRReadData,
@@ -662,7 +660,7 @@ namespace Excelogger
                 case 0:
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_s_address_t.aSamplePeriod,
                         data1 = _SReadData,
@@ -677,7 +675,7 @@ namespace Excelogger
                 case 1:
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_s_address_t.aChannelType,
                         data1 = _SReadData,
@@ -694,7 +692,7 @@ namespace Excelogger
                 default:
                     req = new InterfaceRequest
                     {
-                        command = 3,
+                        command = (byte)Interface_Commands.MB_RD,
                         slave = _SlaveAddress,
                         address1 = (ushort)excelog6_s_address_t.aSamplePeriod,
                         data1 = _SReadData,
@@ -775,63 +773,52 @@ namespace Excelogger
         }
 
         /// <summary>
-        /// Writes all six 4-byte clock values in one command-16 request of 12 registers. The byte
+        /// Writes all six 4-byte clock values in one MB_MW request of 12 registers. The byte
         /// layout follows excelog6_time_index_t. Seconds go at offset 0, minutes at 4, hours at 8,
-        /// day at 12, month minus 1 at 16, and year minus 1900 at 20, whatever the local variable
-        /// names say. For example, a month of 12 is sent as 11.
+        /// day at 12, month minus 1 at 16, and year minus 1900 at 20. For example, a month of 12 is
+        /// sent as 11.
         /// </summary>
         protected void SynchroniseTime()
         {
-            Byte[] singlebyte = new Byte[4];
             // Every field comes from the one moment, so a call that crosses a second or minute
             // boundary cannot mix values from two.
             DateTime now = DateTime.Now;
-            singlebyte = BitConverter.GetBytes((uint)((now.Year - 1900)));
+            Byte[] yearbyte = BitConverter.GetBytes((uint)(now.Year - 1900));
+            Byte[] monthbyte = BitConverter.GetBytes((uint)(now.Month - 1));
+            Byte[] daybyte = BitConverter.GetBytes((uint)now.Day);
+            Byte[] hourbyte = BitConverter.GetBytes((uint)now.Hour);
+            Byte[] minutebyte = BitConverter.GetBytes((uint)now.Minute);
+            Byte[] secondbyte = BitConverter.GetBytes((uint)now.Second);
 
-            Byte[] minutebyte = new Byte[4];
-            minutebyte = BitConverter.GetBytes((uint)(now.Month - 1));
-
-            Byte[] hourbyte = new Byte[4];
-            hourbyte = BitConverter.GetBytes((uint)(now.Day));
-
-            Byte[] daybyte = new Byte[4];
-            daybyte = BitConverter.GetBytes((uint)now.Hour);
-
-            Byte[] monthbyte = new Byte[4];
-            monthbyte = BitConverter.GetBytes((uint)now.Minute);
-
-            Byte[] yearbyte = new Byte[4];
-            yearbyte = BitConverter.GetBytes((uint)now.Second);
-
-            _TimeWriteData[20] = singlebyte[0];
-            _TimeWriteData[21] = singlebyte[1];
-            _TimeWriteData[22] = singlebyte[2];
-            _TimeWriteData[23] = singlebyte[3];
-            _TimeWriteData[16] = minutebyte[0];
-            _TimeWriteData[17] = minutebyte[1];
-            _TimeWriteData[18] = minutebyte[2];
-            _TimeWriteData[19] = minutebyte[3];
-            _TimeWriteData[12] = hourbyte[0];
-            _TimeWriteData[13] = hourbyte[1];
-            _TimeWriteData[14] = hourbyte[2];
-            _TimeWriteData[15] = hourbyte[3];
-            _TimeWriteData[8] = daybyte[0];
-            _TimeWriteData[9] = daybyte[1];
-            _TimeWriteData[10] = daybyte[2];
-            _TimeWriteData[11] = daybyte[3];
-            _TimeWriteData[4] = monthbyte[0];
-            _TimeWriteData[5] = monthbyte[1];
-            _TimeWriteData[6] = monthbyte[2];
-            _TimeWriteData[7] = monthbyte[3];
-            _TimeWriteData[0] = yearbyte[0];
-            _TimeWriteData[1] = yearbyte[1];
-            _TimeWriteData[2] = yearbyte[2];
-            _TimeWriteData[3] = yearbyte[3];
+            _TimeWriteData[20] = yearbyte[0];
+            _TimeWriteData[21] = yearbyte[1];
+            _TimeWriteData[22] = yearbyte[2];
+            _TimeWriteData[23] = yearbyte[3];
+            _TimeWriteData[16] = monthbyte[0];
+            _TimeWriteData[17] = monthbyte[1];
+            _TimeWriteData[18] = monthbyte[2];
+            _TimeWriteData[19] = monthbyte[3];
+            _TimeWriteData[12] = daybyte[0];
+            _TimeWriteData[13] = daybyte[1];
+            _TimeWriteData[14] = daybyte[2];
+            _TimeWriteData[15] = daybyte[3];
+            _TimeWriteData[8] = hourbyte[0];
+            _TimeWriteData[9] = hourbyte[1];
+            _TimeWriteData[10] = hourbyte[2];
+            _TimeWriteData[11] = hourbyte[3];
+            _TimeWriteData[4] = minutebyte[0];
+            _TimeWriteData[5] = minutebyte[1];
+            _TimeWriteData[6] = minutebyte[2];
+            _TimeWriteData[7] = minutebyte[3];
+            _TimeWriteData[0] = secondbyte[0];
+            _TimeWriteData[1] = secondbyte[1];
+            _TimeWriteData[2] = secondbyte[2];
+            _TimeWriteData[3] = secondbyte[3];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 data2 = _TimeWriteData,
                 index2 = (ushort)excelog6_time_index_t.iSeconds,
                 address2 = (ushort)excelog6_time_address_t.aSeconds,
@@ -855,22 +842,20 @@ namespace Excelogger
         protected void SetInputType(int channel, int inputtype)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((UInt16)inputtype);
+            Byte[] valuebytes = BitConverter.GetBytes((UInt16)inputtype);
 
             // The buffer offset steps by 2 bytes per channel while the register address steps by
             // 1. These must stay in this 2:1 ratio.
             i = (int)excelog6_s_index_t.iChannelType + (channel * 2);
             j = (int)excelog6_s_address_t.aChannelType + channel;
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -890,20 +875,18 @@ namespace Excelogger
         protected void SetDisplayTemp(int channel, int displaytemp)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((UInt16)displaytemp);
+            Byte[] valuebytes = BitConverter.GetBytes((UInt16)displaytemp);
 
             i = (int)excelog6_s_index_t.iDisplayTemp + (channel * 2);
             j = (int)excelog6_s_address_t.aDisplayTemp + channel;
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -923,20 +906,18 @@ namespace Excelogger
         protected void SetColdJunction(int channel, int coldjunction)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((UInt16)coldjunction);
+            Byte[] valuebytes = BitConverter.GetBytes((UInt16)coldjunction);
 
             i = (int)excelog6_s_index_t.iColdJunction + (channel * 2);
             j = (int)excelog6_s_address_t.aColdJunction + channel;
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -956,20 +937,18 @@ namespace Excelogger
         protected void SetChannelMaths(int channel, int maths)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((UInt16)maths);
+            Byte[] valuebytes = BitConverter.GetBytes((UInt16)maths);
 
             i = (int)excelog6_s_index_t.iChannelMaths + (channel * 2);
             j = (int)excelog6_s_address_t.aChannelMaths + channel;
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -989,20 +968,18 @@ namespace Excelogger
         protected void SetDisplayInterval(int channel, int interval)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((UInt16)interval);
+            Byte[] valuebytes = BitConverter.GetBytes((UInt16)interval);
 
             i = (int)excelog6_s_index_t.iDisplayInterval + (channel * 2);
             j = (int)excelog6_s_address_t.aDisplayInterval + channel;
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1017,31 +994,29 @@ namespace Excelogger
 
         /// <summary>
         /// A float takes 4 bytes and 2 registers, so the buffer steps by 4 per channel and the
-        /// address by 2. Channel 2 is byte 228 + 8 = 236 and address 0x72 + 4 = 0x76. Command 16 is
+        /// address by 2. Channel 2 is byte 228 + 8 = 236 and address 0x72 + 4 = 0x76. MB_MW is
         /// used because 2 registers are written.
         /// </summary>
         protected void SetUserGain(int channel, float gain)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
             // BitConverter emits bytes in machine order, and they are copied unswapped into the
             // buffer. The read side decodes with BitConverter too, so both directions use the same
             // order.
-            singlebyte = BitConverter.GetBytes((float)gain);
+            Byte[] valuebytes = BitConverter.GetBytes(gain);
 
             i = (int)excelog6_s_index_t.iUserGain + (channel * 4);
             j = (int)excelog6_s_address_t.aUserGain + (channel * 2);
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
-            _SWriteData[i + 2] = singlebyte[2];
-            _SWriteData[i + 3] = singlebyte[3];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
+            _SWriteData[i + 2] = valuebytes[2];
+            _SWriteData[i + 3] = valuebytes[3];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1060,22 +1035,20 @@ namespace Excelogger
         protected void SetUserOffset(int channel, float offset)
         {
             int i, j;
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes((float)offset);
+            Byte[] valuebytes = BitConverter.GetBytes(offset);
 
             i = (int)excelog6_s_index_t.iUserOffset + (channel * 4);
             j = (int)excelog6_s_address_t.aUserOffset + (channel * 2);
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
-            _SWriteData[i + 2] = singlebyte[2];
-            _SWriteData[i + 3] = singlebyte[3];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
+            _SWriteData[i + 2] = valuebytes[2];
+            _SWriteData[i + 3] = valuebytes[3];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1094,9 +1067,7 @@ namespace Excelogger
         /// </summary>
         protected void WritePowerOptions(ushort idle_time, bool enable)
         {
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes(idle_time);
+            Byte[] valuebytes = BitConverter.GetBytes(idle_time);
 
             int i = (int)excelog6_s_index_t.iPowerSavingEnable;
             int j = (int)excelog6_s_address_t.aPowerSavingEnable;
@@ -1108,13 +1079,13 @@ namespace Excelogger
 
 
             _SWriteData[i + 1] = 0;
-            _SWriteData[i+2] = singlebyte[0];
-            _SWriteData[i+3] = singlebyte[1];
+            _SWriteData[i+2] = valuebytes[0];
+            _SWriteData[i+3] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1133,23 +1104,21 @@ namespace Excelogger
         /// </summary>
         protected void WriteSerialNo(uint serialno)
         {
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes(serialno);
+            Byte[] valuebytes = BitConverter.GetBytes(serialno);
 
             int i = (int)excelog6_cal_index_t.iSerialNo;
             int j = (int)excelog6_cal_address_t.aSerialNo;
 
 
-            _CalWriteData[i] = singlebyte[0];
-            _CalWriteData[i + 1] = singlebyte[1];
-            _CalWriteData[i + 2] = singlebyte[2];
-            _CalWriteData[i + 3] = singlebyte[3];
+            _CalWriteData[i] = valuebytes[0];
+            _CalWriteData[i + 1] = valuebytes[1];
+            _CalWriteData[i + 2] = valuebytes[2];
+            _CalWriteData[i + 3] = valuebytes[3];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 16,
+                command = (byte)Interface_Commands.MB_MW,
                 data2 = _CalWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1167,21 +1136,19 @@ namespace Excelogger
         /// </summary>
         protected void WriteLanguage(ushort language)
         {
-            Byte[] singlebyte = new Byte[4];
-
-            singlebyte = BitConverter.GetBytes(language);
+            Byte[] valuebytes = BitConverter.GetBytes(language);
 
             int i = (int)excelog6_s_index_t.iLanguageSetting;
             int j = (int)excelog6_s_address_t.aLanguageSetting;
 
 
-            _SWriteData[i] = singlebyte[0];
-            _SWriteData[i + 1] = singlebyte[1];
+            _SWriteData[i] = valuebytes[0];
+            _SWriteData[i + 1] = valuebytes[1];
 
             InterfaceRequest req = new InterfaceRequest()
             {
                 slave = _SlaveAddress,
-                command = 6,
+                command = (byte)Interface_Commands.MB_WR,
                 data2 = _SWriteData,
                 index2 = (ushort)i,
                 address2 = (ushort)j,
@@ -1296,7 +1263,7 @@ namespace Excelogger
                 {
                     throw new ArgumentException("Invalid index", command);
                 }
-                return (float)(wr.T_DISP[channel]);
+                return wr.T_DISP[channel];
             }
 
             if (string.Equals(command, "GetInputType"))
@@ -1449,7 +1416,7 @@ namespace Excelogger
                 {
                     throw new ArgumentException("Invalid channel", command);
                 }
-                return (float)s.UserGain[channel];
+                return s.UserGain[channel];
             }
 
             if (string.Equals(command, "SetUserGain"))
@@ -1479,7 +1446,7 @@ namespace Excelogger
                 {
                     throw new ArgumentException("Invalid channel", command);
                 }
-                return (float)s.UserOffset[channel];
+                return s.UserOffset[channel];
             }
 
             if (string.Equals(command, "SetUserOffset"))
@@ -1523,11 +1490,11 @@ namespace Excelogger
                 {
                     if (index < 4)
                     {
-                        typestr = " (" + Translation.Instance.L_Types[(int)inputtype] + ")";
+                        typestr = " (" + Translation.Instance.L_Types[inputtype] + ")";
                     }
                     else
                     {
-                        typestr = " (" + Translation.Instance.L_Types[(int)inputtype] + ")";
+                        typestr = " (" + Translation.Instance.L_Types[inputtype] + ")";
                     }
                 }
 
@@ -1706,15 +1673,15 @@ namespace Excelogger
                     //Get the read values into the local variables
                     for (int i = 0; i < 6; i++)
                     {
-                        wr.T_IN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(i * 4));
-                        wr.T_n_1[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(24 + (i * 4)));
-                        wr.T_MATHS[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(48 + (i * 4)));
+                        wr.T_IN[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_IN + (i * 4)));
+                        wr.T_n_1[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_n_1 + (i * 4)));
+                        wr.T_MATHS[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_MATHS + (i * 4)));
                     }
                     for (int i = 0; i < 4; i++)
                     {
-                        wr.T_CJ[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(72 + (i * 4)));
-                        wr.V_CJ[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(88 + (i * 4)));
-                        wr.V_IN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(104 + (i * 4)));
+                        wr.T_CJ[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_CJ + (i * 4)));
+                        wr.V_CJ[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iV_CJ + (i * 4)));
+                        wr.V_IN[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iV_IN + (i * 4)));
                     }
                     wr1_valid = true;
                     wr_index = 1;
@@ -1723,19 +1690,19 @@ namespace Excelogger
                 {
                     for (int i = 0; i < 6; i++)
                     {
-                        wr.T_MAX[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(168 + (i * 4)));
-                        wr.T_MIN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(192 + (i * 4)));
-                        wr.T_AVG[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(216 + (i * 4)));
+                        wr.T_MAX[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_MAX + (i * 4)));
+                        wr.T_MIN[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_MIN + (i * 4)));
+                        wr.T_AVG[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_AVG + (i * 4)));
                     }
                     for (int i = 0; i < 4; i++)
                     {
-                        wr.V_IN_CAL[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(120 + (i * 4)));
-                        wr.V_IN_COMP[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(136 + (i * 4)));
+                        wr.V_IN_CAL[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iV_IN_CAL + (i * 4)));
+                        wr.V_IN_COMP[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iV_IN_COMP + (i * 4)));
                     }
                     for (int i = 0; i < 2; i++)
                     {
-                        wr.R_IN[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(152 + (i * 4)));
-                        wr.R_IN_CAL[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(160 + (i * 4)));
+                        wr.R_IN[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iR_IN + (i * 4)));
+                        wr.R_IN_CAL[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iR_IN_CAL + (i * 4)));
                     }
                     wr2_valid = true;
                     wr_index = 2;
@@ -1744,13 +1711,13 @@ namespace Excelogger
                 {
                     for (int i = 0; i < 6; i++)
                     {
-                        wr.Q[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(224 + (i * 4)));
-                        wr.T_STD[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(248 + (i * 4)));
-                        wr.T_DISP[i] = (float)BitConverter.ToSingle(_WRReadData, (int)(272 + (i * 4)));
+                        wr.Q[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iQ + (i * 4)));
+                        wr.T_STD[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_STD + (i * 4)));
+                        wr.T_DISP[i] = BitConverter.ToSingle(_WRReadData, (int)(excelog6_wr_index_t.iT_DISP + (i * 4)));
                     }
-                    wr.V_BATT = BitConverter.ToSingle(_WRReadData, 296);
-                    wr.ChannelNo = BitConverter.ToUInt32(_WRReadData, 300);
-                    wr.ChannelSetNo = BitConverter.ToUInt32(_WRReadData, 304);
+                    wr.V_BATT = BitConverter.ToSingle(_WRReadData, (int)excelog6_wr_index_t.iV_BATT);
+                    wr.ChannelNo = BitConverter.ToUInt32(_WRReadData, (int)excelog6_wr_index_t.iChannelNo);
+                    wr.ChannelSetNo = BitConverter.ToUInt32(_WRReadData, (int)excelog6_wr_index_t.iChannelSetNo);
                     wr3_valid = true;
                     wr_index = 0;
                 }
@@ -1834,13 +1801,13 @@ namespace Excelogger
                 // Offsets match what SynchroniseTime writes. The month is stored zero-based, so 1
                 // is added, and 1900 is added to the year. DateTime's constructor throws if the
                 // device returns a field out of range, such as a day of 0.
-                int buttonseconds = BitConverter.ToInt32(_TimeReadData, 0);
-                int buttonminutes = BitConverter.ToInt32(_TimeReadData, 4);
-                int buttonhours = BitConverter.ToInt32(_TimeReadData, 8);
-                int buttondays = BitConverter.ToInt32(_TimeReadData, 12);
-                int buttonmonth = BitConverter.ToInt32(_TimeReadData, 16) + 1;
-                int buttonyear = BitConverter.ToInt32(_TimeReadData, 20) + 1900;
-                loggertime = new DateTime(buttonyear, buttonmonth, buttondays, buttonhours, buttonminutes, buttonseconds);
+                int second = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iSeconds);
+                int minute = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iMinutes);
+                int hour = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iHours);
+                int day = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iDays);
+                int month = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iMonth) + 1;
+                int year = BitConverter.ToInt32(_TimeReadData, (int)excelog6_time_index_t.iYear) + 1900;
+                loggertime = new DateTime(year, month, day, hour, minute, second);
                 OnPropertyChanged("ExcelogTime");
 
                 // A successful read after a clock write ends the pending state for the time block.
@@ -1871,46 +1838,46 @@ namespace Excelogger
                 if (s_index == 0)
                 {
                     //Get the read values into the local variables
-                    s.SamplePeriod = BitConverter.ToUInt32(_SReadData, 0);
-                    s.NoOfSamples = BitConverter.ToUInt32(_SReadData, 4);
-                    s.daPrimed = BitConverter.ToUInt16(_SReadData, 8);
-                    s.daHours = BitConverter.ToUInt16(_SReadData, 10);
-                    s.daMins = BitConverter.ToUInt16(_SReadData, 12);
-                    s.daSecs = BitConverter.ToUInt16(_SReadData, 14);
-                    s.daDay = BitConverter.ToUInt16(_SReadData, 16);
-                    s.daMonth = BitConverter.ToUInt16(_SReadData, 18);
-                    s.daYear = BitConverter.ToUInt16(_SReadData, 20);
-                    s.AlarmLog = BitConverter.ToUInt16(_SReadData, 22);
+                    s.SamplePeriod = BitConverter.ToUInt32(_SReadData, (int)excelog6_s_index_t.iSamplePeriod);
+                    s.NoOfSamples = BitConverter.ToUInt32(_SReadData, (int)excelog6_s_index_t.iNoOfSamples);
+                    s.daPrimed = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaPrimed);
+                    s.daHours = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaHours);
+                    s.daMins = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaMins);
+                    s.daSecs = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaSecs);
+                    s.daDay = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaDay);
+                    s.daMonth = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaMonth);
+                    s.daYear = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.idaYear);
+                    s.AlarmLog = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iAlarmLog);
 
                     for (int i = 0; i < 6; i++)
                     {
-                        s.DisplayTemp[i] = BitConverter.ToUInt16(_SReadData, 24 + (i * 2));
-                        s.DisplayInterval[i] = BitConverter.ToUInt16(_SReadData, 36 + (i * 2));
+                        s.DisplayTemp[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iDisplayTemp + (i * 2)));
+                        s.DisplayInterval[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iDisplayInterval + (i * 2)));
 
                         // The cold junction exists for the first 4 channels only, at bytes 48 to
                         // 55, right before GraphData1 at 56.
                         if (i < 4)
                         {
-                            s.ColdJunction[i] = BitConverter.ToUInt16(_SReadData, 48 + (i * 2));
+                            s.ColdJunction[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iColdJunction + (i * 2)));
                         }
                     }
 
-                    s.GraphData1 = BitConverter.ToUInt16(_SReadData, 56);
-                    s.GraphData2 = BitConverter.ToUInt16(_SReadData, 58);
-                    s.GraphInterval = BitConverter.ToUInt32(_SReadData, 60);
+                    s.GraphData1 = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iGraphData1);
+                    s.GraphData2 = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iGraphData2);
+                    s.GraphInterval = BitConverter.ToUInt32(_SReadData, (int)excelog6_s_index_t.iGraphInterval);
 
-                    s.PowerSavingEnable = BitConverter.ToUInt16(_SReadData, 64);
-                    s.MaxTimeSinceTouch = BitConverter.ToUInt16(_SReadData, 66);
+                    s.PowerSavingEnable = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iPowerSavingEnable);
+                    s.MaxTimeSinceTouch = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iMaxTimeSinceTouch);
 
-                    s.DegC = BitConverter.ToUInt16(_SReadData, 68);
-                    s.LanguageSetting = BitConverter.ToUInt16(_SReadData, 70);
+                    s.DegC = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iDegC);
+                    s.LanguageSetting = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iLanguageSetting);
 
-                    s.Hours = BitConverter.ToUInt16(_SReadData, 72);
-                    s.Mins = BitConverter.ToUInt16(_SReadData, 74);
-                    s.Secs = BitConverter.ToUInt16(_SReadData, 76);
-                    s.Day = BitConverter.ToUInt16(_SReadData, 78);
-                    s.Month = BitConverter.ToUInt16(_SReadData, 80);
-                    s.Year = BitConverter.ToUInt16(_SReadData, 82);
+                    s.Hours = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iHours);
+                    s.Mins = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iMins);
+                    s.Secs = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iSecs);
+                    s.Day = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iDay);
+                    s.Month = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iMonth);
+                    s.Year = BitConverter.ToUInt16(_SReadData, (int)excelog6_s_index_t.iYear);
 
                     s1_valid = true;
                     s_index = 1;
@@ -1921,20 +1888,20 @@ namespace Excelogger
                     // and the float arrays by 4.
                     for (int i = 0; i < 6; i++)
                     {
-                        s.ChannelType[i] = BitConverter.ToUInt16(_SReadData, 84 + (i * 2));
-                        s.ChannelMaths[i] = BitConverter.ToUInt16(_SReadData, 96 + (i * 2));
+                        s.ChannelType[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iChannelType + (i * 2)));
+                        s.ChannelMaths[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iChannelMaths + (i * 2)));
 
-                        s.Setpoint1[i] = BitConverter.ToSingle(_SReadData, 108 + (i * 4));
-                        s.Setpoint2[i] = BitConverter.ToSingle(_SReadData, 132 + (i * 4));
+                        s.Setpoint1[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iSetpoint1 + (i * 4)));
+                        s.Setpoint2[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iSetpoint2 + (i * 4)));
 
-                        s.Hysteresis1[i] = BitConverter.ToSingle(_SReadData, 156 + (i * 4));
-                        s.Hysteresis2[i] = BitConverter.ToSingle(_SReadData, 180 + (i * 4));
+                        s.Hysteresis1[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iHysteresis1 + (i * 4)));
+                        s.Hysteresis2[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iHysteresis2 + (i * 4)));
 
-                        s.AlarmStatus1[i] = BitConverter.ToUInt16(_SReadData, 204 + (i * 2));
-                        s.AlarmStatus2[i] = BitConverter.ToUInt16(_SReadData, 216 + (i * 2));
+                        s.AlarmStatus1[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iAlarmStatus1 + (i * 2)));
+                        s.AlarmStatus2[i] = BitConverter.ToUInt16(_SReadData, (int)(excelog6_s_index_t.iAlarmStatus2 + (i * 2)));
 
-                        s.UserGain[i] = BitConverter.ToSingle(_SReadData, 228 + (i * 4));
-                        s.UserOffset[i] = BitConverter.ToSingle(_SReadData, 252 + (i * 4));
+                        s.UserGain[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iUserGain + (i * 4)));
+                        s.UserOffset[i] = BitConverter.ToSingle(_SReadData, (int)(excelog6_s_index_t.iUserOffset + (i * 4)));
                     }
 
                     s2_valid = true;
@@ -1980,8 +1947,8 @@ namespace Excelogger
             {
                 for (int i = 0; i < 6; i++)
                 {
-                    dr.Alarm1Triggered[i] = BitConverter.ToUInt16(_DRReadData, (int)(0 + (i * 2)));
-                    dr.Alarm2Triggered[i] = BitConverter.ToUInt16(_DRReadData, (int)(12 + (i * 2)));
+                    dr.Alarm1Triggered[i] = BitConverter.ToUInt16(_DRReadData, (int)(excelog6_dr_index_t.iAlarm1Triggered + (i * 2)));
+                    dr.Alarm2Triggered[i] = BitConverter.ToUInt16(_DRReadData, (int)(excelog6_dr_index_t.iAlarm2Triggered + (i * 2)));
 
                 }
 
@@ -2049,8 +2016,6 @@ namespace Excelogger
         /// </summary>
         private UInt32 ProcessUnlock(UInt32 arg)
         {
-            _RequestList.FailCount();
-
             return 0;
         }
     }

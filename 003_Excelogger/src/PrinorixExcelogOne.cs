@@ -42,7 +42,7 @@ namespace Excelogger
         public override object Get(string Name)
         {
             if (string.Equals(Name, "T_CJ[0]"))
-                return (float)working.t_cj;
+                return working.t_cj;
 
             throw new ArgumentException("Invalid name", Name);
         }
@@ -61,7 +61,7 @@ namespace Excelogger
 
             if (string.Equals(command, "Get_T_DISP"))
             {
-                return (float)working.t_in;
+                return working.t_in;
             }
 
             if (string.Equals(command, "GetChannelString"))
