@@ -218,7 +218,7 @@ namespace NanoFileSystem
                         // The last 32 bytes of the root data hold an entry header. Type 2 marks a
                         // directory, whose block is read and appended to the root data.
                         NanoFileSystemHeader header = new NanoFileSystemHeader(Nano_FS_root.ToArray(), Nano_FS_root.Count - 32);
-                        if (header.filetype == 2)
+                        if (header.filetype == (ushort)NanoFileSystemFileType.NANO_FS_FILE_DIRECTORY)
                         {
                             NanoFileSystemDirectory dir
                                 = new NanoFileSystemDirectory(Nano_FS_root.ToArray(), Nano_FS_root.Count - 32);
@@ -304,7 +304,7 @@ namespace NanoFileSystem
                         {
                             NanoFileSystemHeader header = new NanoFileSystemHeader(Nano_FS_root.ToArray(), file_header_index * 32);
 
-                            if ((header.filetype == 0xFFFF) || (header.filetype == 0x0000))
+                            if ((header.filetype == (ushort)NanoFileSystemFileType.NANO_FS_FILE_EMPTY) || (header.filetype == (ushort)NanoFileSystemFileType.NANO_FS_FILE_INVALID))
                             {
                                 break;
                             }

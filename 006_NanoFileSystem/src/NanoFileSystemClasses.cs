@@ -166,7 +166,7 @@ namespace NanoFileSystem
 
 			short fpa	= BitConverter.ToInt16(data, index + 4);
 			// A signed tenth-degree count, so 0xFF9C (-100) gives -10.0.
-			t_in		= (float)fpa / 10.0f;
+			t_in		= fpa / 10.0f;
 
 			ushort temp = BitConverter.ToUInt16(data, index + 6);
 			// The top nibble is taken before masking, because the mask below clears it.
@@ -219,7 +219,7 @@ namespace NanoFileSystem
 			timestamp	= BitConverter.ToUInt32(data, index + 0);
 
 			short fpa	= BitConverter.ToInt16(data, index + 4);
-			t_in		= (float)fpa / 10.0f;
+			t_in		= fpa / 10.0f;
 
 			ushort temp = BitConverter.ToUInt16(data, index + 6);
 			tc_type		= (ushort)((temp & 0xf000) >> 12);
@@ -232,7 +232,7 @@ namespace NanoFileSystem
 
 			ushort adc_in = BitConverter.ToUInt16(data, index + 8);
 			// Millivolts as unsigned, so 3700 gives 3.700 V.
-			v_batt		= (float)adc_in / 1000.0f;
+			v_batt		= adc_in / 1000.0f;
 
 			batt_mode	= BitConverter.ToUInt16(data, index + 10);
 
@@ -344,7 +344,7 @@ namespace NanoFileSystem
 		{
 			// The list separator follows the current culture, often a semicolon where the comma is
 			// the decimal mark, so the file opens in a matching spreadsheet.
-			string listSep = ((System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone()).TextInfo.ListSeparator;
+			string listSep = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
 
 			string s;
 			int index = 0;
@@ -375,7 +375,7 @@ namespace NanoFileSystem
 						ushort temp = BitConverter.ToUInt16(raw_data, index + 6);
 						// In this layout the signed field at offset 4 is battery millivolts, so
 						// 4100 gives 4.100.
-						V_batt = ((float)fPa / 1000.0f);
+						V_batt = fPa / 1000.0f;
 						// As in FileTypeLogData, bit 11 is the sign of the 12-bit field, so 0x0FF6
 						// gives -1.0.
 						T_JCT = (short)((temp & 0x0800) == 0x0800 ? temp | 0xf000 : temp & 0x0fff) / 10.0f;
@@ -383,10 +383,10 @@ namespace NanoFileSystem
 
 						// Epoch seconds are added to local midnight, then converted again; the
 						// sample numbers count only kept records, not skipped slots.
-						DateTime jan1st1970 = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-						jan1st1970 = jan1st1970.AddSeconds(timestamp).ToLocalTime();
+						DateTime sample_time = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
+						sample_time = sample_time.AddSeconds(timestamp).ToLocalTime();
 
-						s = jan1st1970.ToString("yyyy-MM-dd H:m:s") + listSep;
+						s = sample_time.ToString("yyyy-MM-dd H:m:s") + listSep;
 						s += Current_Sample.ToString() + listSep;
 						s += string.Format("{0:F1}", T_JCT) + listSep;
 						s += string.Format("{0:F3}", V_batt) + listSep;
@@ -411,9 +411,9 @@ namespace NanoFileSystem
 					// across erased gaps.
 					if (ftData.timestamp != 0xffffffff && ftData.timestamp != 0x00000000)
 					{
-						DateTime jan1ft1970 = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime().AddSeconds(ftData.timestamp).ToLocalTime();
+						DateTime sample_time = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime().AddSeconds(ftData.timestamp).ToLocalTime();
 
-						s = jan1ft1970.ToString("yyyy-MM-dd H:m:s") + listSep;
+						s = sample_time.ToString("yyyy-MM-dd H:m:s") + listSep;
 						s += Current_Sample.ToString() + listSep;
 						s += string.Format("{0:F1}", ftData.t_in) + listSep;
 						s += string.Format("{0:F1}", ftData.t_cj);
@@ -439,9 +439,9 @@ namespace NanoFileSystem
 					FileTypeBatteryLog ftData = new FileTypeBatteryLog(raw_data, index);
 					if (ftData.timestamp != 0xffffffff && ftData.timestamp != 0x00000000)
 					{
-						DateTime jan1ft1970 = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime().AddSeconds(ftData.timestamp).ToLocalTime();
+						DateTime sample_time = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime().AddSeconds(ftData.timestamp).ToLocalTime();
 
-						s = jan1ft1970.ToString("yyyy-MM-dd H:m:s") + listSep;
+						s = sample_time.ToString("yyyy-MM-dd H:m:s") + listSep;
 						s += Current_Sample.ToString() + listSep;
 						s += string.Format("{0:F3}", ftData.t_in) + listSep;
 						s += string.Format("{0:F1}", ftData.t_cj) + listSep;
@@ -461,12 +461,12 @@ namespace NanoFileSystem
 				// Only one calibration record is read, from the start of the data, and data
 				// shorter than 68 bytes throws.
 				FileTypeCalibrationData ftData = new FileTypeCalibrationData(raw_data, index);
-				DateTime jan1ft1970 = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime();
-				jan1ft1970 = jan1ft1970.AddSeconds(ftData.timestamp).ToLocalTime();
+				DateTime cal_time = (new DateTime(1970, 1, 1, 0, 0, 0, 0)).ToLocalTime();
+				cal_time = cal_time.AddSeconds(ftData.timestamp).ToLocalTime();
 				
 				CSV.Add("Calibration file");
 				CSV.Add("");
-				CSV.Add(jan1ft1970.ToString("yyyy-MM-dd H:m:s"));
+				CSV.Add(cal_time.ToString("yyyy-MM-dd H:m:s"));
 				// Padded to six digits, so 42 prints as 000042.
 				CSV.Add(string.Format("Serial no. {0:D6}", ftData.SerialNo));
 				CSV.Add("");
