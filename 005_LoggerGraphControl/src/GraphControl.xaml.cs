@@ -217,7 +217,7 @@ namespace LoggerGraphControl
             gridwidth = (float)textsize_text.Width * 2f / 10f / zooms[zoom];
             right_border = (int)(textsize_text.Width / 4 + 1);
             text_height = (int)(textsize_text.Height);
-            gridheight = (int)(text_height * 2);
+            gridheight = text_height * 2;
             gridheight_n_1 = gridheight;
             // Leaves room for the time labels, the x title, their offsets, a 2 px top margin and
             // the legend.
@@ -256,8 +256,7 @@ namespace LoggerGraphControl
             List<GraphPoint> graph_buffer = new List<GraphPoint>();
 
             {
-                int counter = 0;
-                for (counter = 0; counter <= sensor_count; counter++)
+                for (int counter = 0; counter <= sensor_count; counter++)
                 {
                     if ((graphpoints == null) || ((counter + Round(IndexOffset)) >= graphpoints.Count)) {
                         break;
@@ -410,7 +409,7 @@ namespace LoggerGraphControl
                 // The x position comes from the time difference to the newest sample, with the
                 // seconds truncated to whole numbers, and not from the sample count. Gaps in the
                 // log therefore show as gaps.
-                double first_time = (int)(graph_buffer[0].PointTime - graph_buffer[timecounter].PointTime) * gridwidth / 1.0;
+                double first_time = (int)(graph_buffer[0].PointTime - graph_buffer[timecounter].PointTime) * gridwidth;
 
                 if ((graph_buffer[timecounter].PointTime % (10 * zooms[zoom]) == 0) && (graph_buffer[timecounter].PointTime != 0) && ((gridxorigin - first_time) >= chart_x))
                 { 
@@ -423,7 +422,7 @@ namespace LoggerGraphControl
                 // which keeps timecounter + 1 in range.
                 if ((int)timex != (int)r_edge) 
                 {
-                    double second_time = (int)(graph_buffer[0].PointTime - graph_buffer[timecounter + 1].PointTime) * gridwidth / 1.0;
+                    double second_time = (int)(graph_buffer[0].PointTime - graph_buffer[timecounter + 1].PointTime) * gridwidth;
 
                     // Series are drawn from 5 down to 0, so series 0 ends up on top.
                     for (int jj = 5; jj >= 0; jj--)
@@ -478,7 +477,7 @@ namespace LoggerGraphControl
                 if (timecounter >= graph_buffer.Count)
                     break;
                 
-                int xpoint = (int)((graph_buffer[0].PointTime - graph_buffer[timecounter].PointTime) * gridwidth) / 1;
+                int xpoint = (int)((graph_buffer[0].PointTime - graph_buffer[timecounter].PointTime) * gridwidth);
                 
                 if ((graph_buffer[timecounter].PointTime % (10 * zooms[zoom]) == 0) && (graph_buffer[timecounter].PointTime != 0) && ((gridxorigin - xpoint) >= chart_x))
                 {
@@ -967,7 +966,6 @@ namespace LoggerGraphControl
                 double adjust_x = (current_mousepos.X - touchx) / gridwidth;
                 touchx = current_mousepos.X;
 
-                GraphPoint lastpoint = graphpoints[graphpoints.Count - 1];
                 double new_indexoffset = IndexOffset + adjust_x;
                 
                 // Clamping to Count - 3 keeps at least three samples in the buffer. A drag only
@@ -989,8 +987,6 @@ namespace LoggerGraphControl
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {
             if (graphpoints != null && e.ChangedButton == MouseButton.Left) {
-                Point current_mousepos = e.GetPosition(this);
-
                 // A drag that ends at or past the live end snaps exactly to 0 and clears touchx.
                 if (Round(IndexOffset) <= 0) {
                     Reset();
