@@ -93,8 +93,8 @@ namespace RalsaRo
             _RxBuffer = new byte[256];       // Allocate buffer memory
             _TxBuffer = new byte[256];
             _CRC = new CRC();
-            // All receive handling runs through _RxInterupt from here on.
-            _serial.attach(_RxInterupt);
+            // All receive handling runs through _RxInterrupt from here on.
+            _serial.attach(_RxInterrupt);
             _Echo = false;                   // No echo by default
             _EchoCount = 0;
         }
@@ -112,7 +112,7 @@ namespace RalsaRo
             _RxBuffer = new byte[256];       // Allocate buffer memory
             _TxBuffer = new byte[256];
             _CRC = new CRC();
-            _serial.attach(_RxInterupt);
+            _serial.attach(_RxInterrupt);
             _Echo = Echo;                    // Optional echo
             _EchoCount = 0;
         }
@@ -210,7 +210,7 @@ namespace RalsaRo
         // RX Serial Interrupt, through the Serial object
         // The serial event thread and the timer thread both come here; one at a time.
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected void _RxInterupt(object sender, SerialDataReceivedEventArgs e)
+        protected void _RxInterrupt(object sender, SerialDataReceivedEventArgs e)
         {
             if ((status.mode == Interface_Modes.M_MB_WAIT) || (status.mode == Interface_Modes.M_MB_RX))  // Serial or TO interrupt and wait
             {
@@ -289,9 +289,9 @@ namespace RalsaRo
             {
                 if (_serial.readable())                             // Data available rather than a pure TO
                 {
-                    // _RxInterupt does not use its event args, so passing null is accepted. It
+                    // _RxInterrupt does not use its event args, so passing null is accepted. It
                     // drains the pending bytes and moves the mode to RX.
-                    _RxInterupt(sender, null); // Should clear out character count, then goto mode = _MB_RX
+                    _RxInterrupt(sender, null); // Should clear out character count, then goto mode = _MB_RX
                 }
                 else                                                // Normal TO as no chars received for T1.5
                 {
@@ -310,7 +310,7 @@ namespace RalsaRo
             {
                 if (_serial.readable())                             // Data available rather than a pure TO
                 {
-                    _RxInterupt(sender, null);
+                    _RxInterrupt(sender, null);
                 }
                 else                                                // Normal TO as no chars received for T1.5
                 {
